@@ -1,0 +1,10 @@
+// Plain stand-in for the Unity engine's TextAlignment.
+namespace UnityEngine
+{
+	public enum TextAlignment
+	{
+		Left = 0,
+		Center = 1,
+		Right = 2,
+	}
+}
