@@ -12,8 +12,8 @@ namespace UnityEngine
 		public Vector3 center { get; set; }
 		public Vector3 extents { get; set; }
 		public Vector3 size { get => extents * 2f; set => extents = value * 0.5f; }
-		public Vector3 min { get => center - extents; set => SetMinMax(value, max); }
-		public Vector3 max { get => center + extents; set => SetMinMax(min, value); }
+		public Vector3 min => center - extents;
+		public Vector3 max => center + extents;
 
 		public void SetMinMax(Vector3 min, Vector3 max)
 		{
@@ -22,19 +22,6 @@ namespace UnityEngine
 		}
 
 		public void Encapsulate(Vector3 point) => SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
-
-		public void Encapsulate(Bounds bounds)
-		{
-			Encapsulate(bounds.min);
-			Encapsulate(bounds.max);
-		}
-
-		public bool Contains(Vector3 point) =>
-			point.x >= min.x && point.x <= max.x && point.y >= min.y && point.y <= max.y && point.z >= min.z && point.z <= max.z;
-
-		public bool Intersects(Bounds bounds) =>
-			min.x <= bounds.max.x && max.x >= bounds.min.x && min.y <= bounds.max.y && max.y >= bounds.min.y &&
-			min.z <= bounds.max.z && max.z >= bounds.min.z;
 
 		// The box that holds the eight corners of this one after the matrix.
 		internal Bounds Through(Matrix4x4 m)

@@ -12,12 +12,7 @@ namespace UnityEngine
 		// Stand-in only: how many times Render ran.
 		public int renderCount { get; private set; }
 
-		// Draws the view at once: sends OnPreRender and OnPostRender to the camera's object.
-		public void Render()
-		{
-			foreach (MonoBehaviour mb in GetComponents<MonoBehaviour>()) SendMessageTo(mb, "OnPreRender");
-			renderCount++;
-			foreach (MonoBehaviour mb in GetComponents<MonoBehaviour>()) SendMessageTo(mb, "OnPostRender");
-		}
+		// Draws the view at once (the stand-in only counts it).
+		public void Render() => renderCount++;
 	}
 }

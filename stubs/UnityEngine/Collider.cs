@@ -50,8 +50,6 @@ namespace UnityEngine
 		static float Reach(Shape s, int axis) =>
 			Math.Abs(s.X[axis]) * s.Half.x + Math.Abs(s.Y[axis]) * s.Half.y + Math.Abs(s.Z[axis]) * s.Half.z;
 
-		public Vector3 ClosestPoint(Vector3 position) => WorldShape().Closest(position);
-
 		// This collider alone; no hit when the ray starts inside it.
 		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
 		{

@@ -27,7 +27,6 @@ namespace UnityEngine
 
 		public Component GetComponent(Type type) => owner.GetComponent(type);
 		public T GetComponent<T>() => owner.GetComponent<T>();
-		public bool TryGetComponent<T>(out T component) => owner.TryGetComponent(out component);
 		public T[] GetComponents<T>() => owner.GetComponents<T>();
 		public T GetComponentInChildren<T>() => transform.FindInChildren<T>(false);
 		public T GetComponentInChildren<T>(bool includeInactive) => transform.FindInChildren<T>(includeInactive);

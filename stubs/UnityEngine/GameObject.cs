@@ -104,14 +104,10 @@ namespace UnityEngine
 
 		public Component GetComponent(Type type) => components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);
 		public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
-		public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
 		public T[] GetComponents<T>() => components.Where(c => c is T && !c.destroyed).Cast<T>().ToArray();
 		public T GetComponentInChildren<T>(bool includeInactive = false) => transform.FindInChildren<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.FindAllInChildren<T>(includeInactive);
 		public T GetComponentInParent<T>() => transform.FindInParent<T>();
 		public T[] GetComponentsInParent<T>(bool includeInactive = false) => transform.FindAllInParent<T>(includeInactive);
-
-		public static GameObject Find(string name) =>
-			FindObjectsOfType<GameObject>().FirstOrDefault(g => g.name == name);
 	}
 }

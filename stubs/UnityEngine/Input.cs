@@ -14,8 +14,6 @@ namespace UnityEngine
 		public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
 		public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
 		public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-		public static bool anyKey => held.Count > 0;
-		public static bool anyKeyDown => down.Count > 0;
 
 		// Stand-in only: the key goes down now (held from now on, a down edge this frame).
 		public static void Press(KeyCode key)

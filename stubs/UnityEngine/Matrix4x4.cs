@@ -1,6 +1,5 @@
 // Plain stand-in for the Unity engine's Matrix4x4: only the members the mod calls, with simple working bodies.
 using System;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -10,12 +9,6 @@ namespace UnityEngine
 		float[] cells;
 
 		float[] M => cells ?? (cells = new float[16]);
-
-		public float this[int row, int column]
-		{
-			get => M[row * 4 + column];
-			set { cells = (float[])M.Clone(); cells[row * 4 + column] = value; }
-		}
 
 		public static Matrix4x4 zero => new Matrix4x4 { cells = new float[16] };
 
@@ -41,10 +34,6 @@ namespace UnityEngine
 			return m;
 		}
 
-		public static Matrix4x4 Translate(Vector3 vector) => TRS(vector, Quaternion.identity, Vector3.one);
-		public static Matrix4x4 Rotate(Quaternion q) => TRS(Vector3.zero, q, Vector3.one);
-		public static Matrix4x4 Scale(Vector3 vector) => TRS(Vector3.zero, Quaternion.identity, vector);
-
 		public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
 		{
 			Matrix4x4 m = zero;
@@ -64,14 +53,6 @@ namespace UnityEngine
 				c[8] * p.x + c[9] * p.y + c[10] * p.z + c[11]);
 		}
 
-		public Vector3 MultiplyPoint(Vector3 p)
-		{
-			float[] c = M;
-			float w = c[12] * p.x + c[13] * p.y + c[14] * p.z + c[15];
-			Vector3 v = MultiplyPoint3x4(p);
-			return w == 0f ? v : v / w;
-		}
-
 		public Vector3 MultiplyVector(Vector3 v)
 		{
 			float[] c = M;
@@ -81,8 +62,6 @@ namespace UnityEngine
 				c[8] * v.x + c[9] * v.y + c[10] * v.z);
 		}
 
-
-		public Vector3 lossyScale => new Vector3(MultiplyVector(Vector3.right).magnitude, MultiplyVector(Vector3.up).magnitude, MultiplyVector(Vector3.forward).magnitude);
 
 		// General inverse by Gauss-Jordan elimination; a singular matrix gives zero.
 		public Matrix4x4 inverse
@@ -116,14 +95,6 @@ namespace UnityEngine
 					for (int c = 0; c < 4; c++) m.cells[r * 4 + c] = (float)a[r, 4 + c];
 				return m;
 			}
-		}
-
-		public static Matrix4x4 Inverse(Matrix4x4 m) => m.inverse;
-
-		public override string ToString()
-		{
-			float[] c = M;
-			return string.Join("\n", new[] { 0, 1, 2, 3 }.Select(r => $"{c[r * 4]:F5}\t{c[r * 4 + 1]:F5}\t{c[r * 4 + 2]:F5}\t{c[r * 4 + 3]:F5}"));
 		}
 	}
 }

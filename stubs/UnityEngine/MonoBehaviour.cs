@@ -16,7 +16,5 @@ namespace UnityEngine
 		public void StopCoroutine(Coroutine routine) => routine?.Stop();
 		public void StopCoroutine(IEnumerator routine) => Coroutine.StopWhere(c => c.Owner == this && c.Routine == routine);
 		public void StopAllCoroutines() => Coroutine.StopWhere(c => c.Owner == this);
-
-		public static void print(object message) => Debug.Log(message);
 	}
 }

@@ -56,8 +56,6 @@ namespace UnityEngine
 
 		public static void Destroy(Object obj) => DestroyImmediate(obj);
 
-		public static void Destroy(Object obj, float t) => DestroyImmediate(obj);
-
 		public static void DestroyImmediate(Object obj)
 		{
 			if (IsNull(obj)) return;
@@ -78,9 +76,6 @@ namespace UnityEngine
 		public static T[] FindObjectsOfType<T>() where T : Object =>
 			Live.OfType<T>().Where(o => o is Component c ? c.gameObject != null && c.gameObject.activeInHierarchy
 				: !(o is GameObject g) || g.activeInHierarchy).ToArray();
-
-		public static Object[] FindObjectsOfType(Type type) =>
-			FindObjectsOfType<Object>().Where(type.IsInstanceOfType).ToArray();
 
 		internal static IEnumerable<T> AllLive<T>() => Live.OfType<T>().ToArray();
 

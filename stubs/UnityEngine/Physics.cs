@@ -7,8 +7,6 @@ namespace UnityEngine
 {
 	public static partial class Physics
 	{
-		public const int DefaultRaycastLayers = -5;
-		public const int AllLayers = -1;
 		public static bool queriesHitTriggers { get; set; } = true;
 
 		static IEnumerable<Collider> Colliders(int layerMask, QueryTriggerInteraction triggers)

@@ -45,9 +45,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void Normalize() => this = normalized;
-		public static Quaternion Normalize(Quaternion q) => q.normalized;
-
 		public static Quaternion Inverse(Quaternion rotation)
 		{
 			float n = Dot(rotation, rotation);
@@ -62,15 +59,6 @@ namespace UnityEngine
 			double half = angle * Mathf.Deg2Rad * 0.5;
 			float s = (float)Math.Sin(half);
 			return new Quaternion(n.x * s, n.y * s, n.z * s, (float)Math.Cos(half));
-		}
-
-		public void ToAngleAxis(out float angle, out Vector3 axis)
-		{
-			Quaternion q = normalized;
-			if (q.w < 0f) q = new Quaternion(-q.x, -q.y, -q.z, -q.w);
-			angle = 2f * (float)Math.Acos(Mathf.Clamp(q.w, -1f, 1f)) * Mathf.Rad2Deg;
-			axis = new Vector3(q.x, q.y, q.z).normalized;
-			if (axis.sqrMagnitude == 0f) axis = Vector3.right;
 		}
 
 		// Unity's order: rotate about z, then x, then y (all in degrees).
@@ -109,6 +97,7 @@ namespace UnityEngine
 			return deg < 0f ? deg + 360f : deg;
 		}
 
+		// Angle in degrees between two rotations.
 		public static float Angle(Quaternion a, Quaternion b)
 		{
 			float d = Math.Min(Math.Abs(Dot(a.normalized, b.normalized)), 1f);
@@ -193,12 +182,6 @@ namespace UnityEngine
 		{
 			if (Dot(a, b) < 0f) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
 			return new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t).normalized;
-		}
-
-		public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-		{
-			float angle = Angle(from, to);
-			return angle == 0f ? to : SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
 		}
 	}
 }

@@ -3,9 +3,7 @@ namespace UnityEngine
 {
 	public static partial class Random
 	{
-		static System.Random source = new System.Random(0);
-
-		public static void InitState(int seed) => source = new System.Random(seed);
+		static readonly System.Random source = new System.Random(0);
 
 		// A float in [minInclusive, maxInclusive].
 		public static float Range(float minInclusive, float maxInclusive) =>

@@ -21,14 +21,9 @@ namespace UnityEngine
 		public Quaternion rotation { get { Sync(); return bodyRotation; } set { Sync(); bodyRotation = value.normalized; } }
 
 		public bool isKinematic { get; set; }
-		public bool useGravity { get; set; } = true;
-		public float mass { get; set; } = 1f;
 		public Vector3 velocity { get; set; }
 		public Vector3 angularVelocity { get; set; }
 		public Vector3 worldCenterOfMass => position;
-
-		public void MovePosition(Vector3 position) => this.position = position;
-		public void MoveRotation(Quaternion rot) => rotation = rot;
 
 		// Velocity of a world point carried by the body: linear plus angular (radians per second) about its centre.
 		public Vector3 GetPointVelocity(Vector3 worldPoint) => velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);

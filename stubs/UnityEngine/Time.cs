@@ -9,11 +9,9 @@ namespace UnityEngine
 		public static float unscaledTime { get; set; }
 		public static float deltaTime { get; set; } = 1f / 60f;
 		public static float unscaledDeltaTime { get; set; } = 1f / 60f;
-		public static float smoothDeltaTime => deltaTime;
 		public static float realtimeSinceStartup { get; set; }
 		public static float timeScale { get; set; } = 1f;
 		public static float fixedDeltaTime { get; set; } = 0.02f;
-		public static float fixedUnscaledDeltaTime => fixedDeltaTime;
 		public static float fixedTime { get; set; }
 		public static float fixedUnscaledTime { get; set; }
 		public static bool inFixedTimeStep { get; set; }

@@ -47,9 +47,9 @@ namespace UnityEngine
 		// Product of the scales up the chain (exact without skew).
 		public Vector3 lossyScale => parentTransform == null ? localScl : Vector3.Scale(parentTransform.lossyScale, localScl);
 
-		public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
-		public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
-		public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
+		public Vector3 forward => rotation * Vector3.forward;
+		public Vector3 right => rotation * Vector3.right;
+		public Vector3 up => rotation * Vector3.up;
 
 		public Matrix4x4 localToWorldMatrix
 		{
@@ -63,9 +63,7 @@ namespace UnityEngine
 		public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
 
 		public Vector3 TransformPoint(Vector3 position) => localToWorldMatrix.MultiplyPoint3x4(position);
-		public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
 		public Vector3 InverseTransformPoint(Vector3 position) => worldToLocalMatrix.MultiplyPoint3x4(position);
-		public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
 		public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
 		public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
 		public Vector3 TransformVector(Vector3 vector) => localToWorldMatrix.MultiplyVector(vector);
@@ -82,21 +80,10 @@ namespace UnityEngine
 		public void Translate(Vector3 translation, Space relativeTo) =>
 			position += relativeTo == Space.World ? translation : TransformDirection(translation);
 
-		public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
+		public void LookAt(Transform target)
 		{
-			Quaternion q = Quaternion.Euler(eulers);
-			if (relativeTo == Space.Self) localRotation = localRot * q;
-			else rotation = q * rotation;
-		}
-
-		public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-		public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
-		public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
-
-		public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-		{
-			Vector3 dir = worldPosition - position;
-			if (dir.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(dir, worldUp);
+			Vector3 dir = target.position - position;
+			if (dir.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(dir, Vector3.up);
 		}
 
 		public Transform parent { get => parentTransform; set => SetParent(value, true); }
@@ -128,8 +115,6 @@ namespace UnityEngine
 		public Transform root => parentTransform == null ? this : parentTransform.root;
 		public int childCount => Children.Count;
 		public Transform GetChild(int index) => Children[index];
-		public int GetSiblingIndex() => parentTransform == null ? 0 : parentTransform.Children.IndexOf(this);
-		public void DetachChildren() { foreach (Transform c in Children.ToArray()) c.SetParent(null); }
 
 		public bool IsChildOf(Transform parent)
 		{

@@ -8,16 +8,13 @@ namespace UnityEngine
 		public float x, y, z;
 
 		public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-		public Vector3(float x, float y) : this(x, y, 0f) { }
 
 		public static Vector3 zero => new Vector3(0f, 0f, 0f);
 		public static Vector3 one => new Vector3(1f, 1f, 1f);
 		public static Vector3 up => new Vector3(0f, 1f, 0f);
 		public static Vector3 down => new Vector3(0f, -1f, 0f);
 		public static Vector3 right => new Vector3(1f, 0f, 0f);
-		public static Vector3 left => new Vector3(-1f, 0f, 0f);
 		public static Vector3 forward => new Vector3(0f, 0f, 1f);
-		public static Vector3 back => new Vector3(0f, 0f, -1f);
 
 		public float this[int index]
 		{
@@ -43,9 +40,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void Normalize() => this = normalized;
-		public void Set(float newX, float newY, float newZ) { x = newX; y = newY; z = newZ; }
-
 		public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
 		public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
 		public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
@@ -54,8 +48,6 @@ namespace UnityEngine
 		public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
 		public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < 1e-10f;
 		public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
-		public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
-		public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);
 
 		public bool Equals(Vector3 other) => x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z);
 		public override bool Equals(object other) => other is Vector3 v && Equals(v);
@@ -69,21 +61,11 @@ namespace UnityEngine
 			new Vector3(lhs.y * rhs.z - lhs.z * rhs.y, lhs.z * rhs.x - lhs.x * rhs.z, lhs.x * rhs.y - lhs.y * rhs.x);
 
 		public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-		public static float Magnitude(Vector3 vector) => vector.magnitude;
-		public static float SqrMagnitude(Vector3 vector) => vector.sqrMagnitude;
-		public static Vector3 Normalize(Vector3 value) => value.normalized;
 		public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 		public static Vector3 Min(Vector3 lhs, Vector3 rhs) => new Vector3(Math.Min(lhs.x, rhs.x), Math.Min(lhs.y, rhs.y), Math.Min(lhs.z, rhs.z));
 		public static Vector3 Max(Vector3 lhs, Vector3 rhs) => new Vector3(Math.Max(lhs.x, rhs.x), Math.Max(lhs.y, rhs.y), Math.Max(lhs.z, rhs.z));
 		public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
 		public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) => a + (b - a) * t;
-
-		public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
-		{
-			Vector3 d = target - current;
-			float m = d.magnitude;
-			return m <= maxDistanceDelta || m == 0f ? target : current + d / m * maxDistanceDelta;
-		}
 
 		public static Vector3 Project(Vector3 vector, Vector3 onNormal)
 		{
@@ -92,9 +74,6 @@ namespace UnityEngine
 		}
 
 		public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal) => vector - Project(vector, planeNormal);
-
-		public static Vector3 ClampMagnitude(Vector3 vector, float maxLength) =>
-			vector.sqrMagnitude > maxLength * maxLength ? vector.normalized * maxLength : vector;
 
 		// Unsigned angle in degrees.
 		public static float Angle(Vector3 from, Vector3 to)
@@ -110,7 +89,5 @@ namespace UnityEngine
 			float a = Angle(from, to);
 			return Dot(axis, Cross(from, to)) < 0f ? -a : a;
 		}
-
-		public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal) => inDirection - 2f * Dot(inNormal, inDirection) * inNormal;
 	}
 }

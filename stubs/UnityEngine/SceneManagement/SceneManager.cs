@@ -1,5 +1,5 @@
-// Plain stand-in for the Unity engine's SceneManagement.SceneManager: only the members the mod calls, with simple working bodies.
-// Stand-in only: SetLoaded marks a build index as loaded or not.
+// Plain stand-in for the Unity engine's SceneManagement.SceneManager: only the members the mod and the game stand-in call,
+// with simple working bodies. It keeps which build indexes are loaded; scene 0 is loaded from the start.
 using System.Collections.Generic;
 
 namespace UnityEngine.SceneManagement
@@ -13,10 +13,24 @@ namespace UnityEngine.SceneManagement
 
 		internal static bool IsLoaded(int buildIndex) => loaded.Contains(buildIndex);
 
+		public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
+		{
+			if (mode == LoadSceneMode.Single) loaded.Clear();
+			loaded.Add(sceneBuildIndex);
+		}
+
+		// Stand-in only: marks a build index as loaded or not.
 		public static void SetLoaded(int buildIndex, bool isLoaded)
 		{
 			if (isLoaded) loaded.Add(buildIndex);
 			else loaded.Remove(buildIndex);
+		}
+
+		// Done at once.
+		public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex)
+		{
+			loaded.Remove(sceneBuildIndex);
+			return new AsyncOperation();
 		}
 	}
 }
