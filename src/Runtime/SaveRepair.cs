@@ -5,7 +5,8 @@
  * items, takes goods off missions beyond the saved mission count, and holds back or removes items
  * that cannot be created. FinishLoad waits until loading is over, loads or removes the held items
  * and shows the report. RepairCache and OnLoadFailed add to the same report during later load
- * steps, so their counts land in a report only after RepairSave has run.
+ * steps, so their entries land in a report only after RepairSave has run; a boat's cached items
+ * spawned once loading is over get a report of their own, which FinishCache shows.
  */
 using System;
 using System.Collections;
@@ -42,6 +43,10 @@ namespace ZenraVo.Runtime
         /// </summary>
         private static SaveRepairReport loadReport;
         /// <summary>
+        /// The report of a cache spawn after loading, from RepairCache to FinishCache; null otherwise.
+        /// </summary>
+        private static SaveRepairReport cacheReport;
+        /// <summary>
         /// Items whose boat exists but whose prefab is missing. They are already taken out of the
         /// save and are retried once by FinishLoad.
         /// </summary>
@@ -58,11 +63,12 @@ namespace ZenraVo.Runtime
             // carry over.
             loadReport = new SaveRepairReport();
             heldItems = new List<SavePrefabData>();
-            if (!FixGuard.IsOn(ModConfig.FixFailedSavesAndLoads))
+            if (!FixGuard.IsOn(ModConfig.FixFailedLoads))
             {
                 return loadReport;
             }
 
+            ModOrigins.Update();
             if (save.savedObjects != null)
             {
                 RemoveMissingObjects(save.savedObjects);
@@ -103,10 +109,10 @@ namespace ZenraVo.Runtime
             }
             catch (Exception e)
             {
-                FixGuard.Stop(ModConfig.FixFailedSavesAndLoads, e);
+                FixGuard.Stop(ModConfig.FixFailedLoads, e);
             }
 
-            SaveRepairNotice.Show(report);
+            yield return SaveRepairNotice.Show(report);
         }
 
         /// <summary>
@@ -115,11 +121,12 @@ namespace ZenraVo.Runtime
         /// </summary>
         public static void RepairCache(BoatLocalItems owner, List<SavePrefabData> cachedItems)
         {
-            if (cachedItems == null || !FixGuard.IsOn(ModConfig.FixFailedSavesAndLoads))
+            if (cachedItems == null || !FixGuard.IsOn(ModConfig.FixFailedLoads))
             {
                 return;
             }
 
+            cacheReport = GameState.currentlyLoading ? null : new SaveRepairReport();
             // Identities of every loaded prefab. Instance id 0 is skipped here and in the check
             // below, so items without an id are never treated as already loaded.
             var loaded = new HashSet<long>(
@@ -137,7 +144,7 @@ namespace ZenraVo.Runtime
             }
 
             // Uncreatable entries count as removed items and already-loaded ones as duplicates.
-            AddToReport(uncreatable.Count, 0, alreadyLoaded.Count);
+            AddToReport(uncreatable, alreadyLoaded.Count, false);
             Plugin.Log.LogWarning(
                 string.Format(
                     "{0}: skipped {1} cached item(s) missing from the game ({2}) and {3} already loaded ({4}).",
@@ -151,10 +158,24 @@ namespace ZenraVo.Runtime
         }
 
         /// <summary>
-        /// If the game already lists the prefab as current, it is left in place and only logged.
-        /// Otherwise its object is destroyed and counted as a removed item.
+        /// Shows what RepairCache and failed loads removed while the owner spawned its cached items
+        /// after the save had loaded.
         /// </summary>
-        public static void OnLoadFailed(SaveablePrefab saveable, Exception error)
+        public static void FinishCache(BoatLocalItems owner)
+        {
+            var report = cacheReport;
+            cacheReport = null;
+            if (report != null && !report.IsEmpty)
+            {
+                owner.StartCoroutine(SaveRepairNotice.ShowLate(report, owner.GetComponentInParent<SaveableObject>()));
+            }
+        }
+
+        /// <summary>
+        /// If the game already lists the prefab as current, it is left in place and only logged.
+        /// Otherwise its object is destroyed and its saved data is reported as a removed item.
+        /// </summary>
+        public static void OnLoadFailed(SaveablePrefab saveable, SavePrefabData data, Exception error)
         {
             if (SaveLoadManager.instance.GetCurrentPrefabs().Contains(saveable))
             {
@@ -165,7 +186,7 @@ namespace ZenraVo.Runtime
             }
 
             UnityEngine.Object.Destroy(saveable.gameObject);
-            AddToReport(1, 0, 0);
+            AddToReport(new[] { data }, 0, true);
             Plugin.Log.LogError("Could not load " + saveable.name + "; removed it: " + error);
         }
 
@@ -183,7 +204,14 @@ namespace ZenraVo.Runtime
             }
 
             var boats = dangling.Where(saved => saved != null && saved.customization != null).ToList();
-            AddToReport(0, boats.Count, 0);
+            foreach (var saved in dangling.Where(saved => saved != null))
+            {
+                var origin = ModOrigins.Object(saved.sceneIndex);
+                if (saved.customization != null)
+                    loadReport.AddBoat(new RemovedBoat(saved.sceneIndex, saved.position, saved.owned, origin));
+                else
+                    loadReport.AddObject(new RemovedObject(saved.sceneIndex, saved.position, origin));
+            }
             Plugin.Log.LogWarning(
                 "Removed "
                     + dangling.Count
@@ -207,7 +235,7 @@ namespace ZenraVo.Runtime
                 return;
             }
 
-            AddToReport(uncreatable.Count, 0, 0);
+            AddToReport(uncreatable, 0, false);
             Plugin.Log.LogWarning(
                 string.Format(
                     "Removed {0} saved item(s) whose boat is missing from the game: {1}.",
@@ -248,7 +276,7 @@ namespace ZenraVo.Runtime
                 return;
             }
 
-            AddToReport(uncreatable.Count, 0, 0);
+            AddToReport(uncreatable, 0, false);
             Plugin.Log.LogWarning(
                 "Removed "
                     + uncreatable.Count
@@ -297,7 +325,7 @@ namespace ZenraVo.Runtime
                 return;
             }
 
-            AddToReport(0, 0, duplicates.Count);
+            AddToReport(Enumerable.Empty<SavePrefabData>(), duplicates.Count, false);
             Plugin.Log.LogWarning(
                 string.Format(
                     "Removed {0} duplicated saved item(s): {1}.",
@@ -402,16 +430,41 @@ namespace ZenraVo.Runtime
             }
         }
 
-        private static void AddToReport(int items, int boats, int duplicates)
+        /// <summary>
+        /// Ignored until RepairSave has created a report. Called before the item's crate id is
+        /// cleared, so the entry still names its crate.
+        /// </summary>
+        public static void ReportTakenOutOfCrate(SavePrefabData item)
         {
-            if (loadReport == null)
+            if (loadReport != null)
+            {
+                loadReport.TakenOut.Add(Saved(item, false));
+            }
+        }
+
+        private static void AddToReport(IEnumerable<SavePrefabData> items, int duplicates, bool loadFailed)
+        {
+            var report = cacheReport ?? loadReport;
+            if (report == null)
             {
                 return;
             }
 
-            loadReport.Items += items;
-            loadReport.Boats += boats;
-            loadReport.Duplicates += duplicates;
+            foreach (var item in items.Where(item => item != null))
+            {
+                report.AddItem(Saved(item, loadFailed));
+            }
+            report.Duplicates += duplicates;
+        }
+
+        // The report's entry for a saved item: named after its prefab while the game has it, with
+        // the mod ModOrigins noted for its prefab index.
+        private static SavedItem Saved(SavePrefabData item, bool loadFailed)
+        {
+            var prefab = HasPrefab(item.prefabIndex) ? PrefabsDirectory.instance.directory[item.prefabIndex].GetComponent<ShipItem>() : null;
+            var place = item.inventorySlot > -1 ? SavedItemPlace.Inventory : item.itemParentObject > 0 ? SavedItemPlace.Object : SavedItemPlace.World;
+            return new SavedItem(item.prefabIndex, prefab != null ? prefab.name : null, ModOrigins.ItemMod(item.prefabIndex), place,
+                item.itemParentObject, item.position, item.crateId > 0 ? "crate " + item.crateId : null, loadFailed);
         }
 
         private static long Identity(SavePrefabData item)
