@@ -31,12 +31,12 @@ public partial class IslandHorizon : MonoBehaviour
         bool near = Vector3.Distance(Camera.main.transform.position, transform.position) < LoadDistance;
         if (near && !sceneLoaded)
         {
-            SceneManager.LoadScene(islandIndex, LoadSceneMode.Additive);
+            SceneManager.SetLoaded(islandIndex, true);
             sceneLoaded = true;
         }
         else if (!near && sceneLoaded)
         {
-            SceneManager.UnloadSceneAsync(islandIndex);
+            SceneManager.SetLoaded(islandIndex, false);
             sceneLoaded = false;
         }
     }

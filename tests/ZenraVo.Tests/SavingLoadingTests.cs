@@ -244,7 +244,7 @@ namespace ZenraVo.Tests
             island.transform.position = new Vector3(5000f, 0f, 0f);
             island.startingIsland = true;
             island.islandIndex = 3;
-            UnityEngine.SceneManagement.SceneManager.LoadScene(3, UnityEngine.SceneManagement.LoadSceneMode.Additive);
+            UnityEngine.SceneManagement.SceneManager.SetLoaded(3, true);
             var loaded = AccessTools.FieldRefAccess<IslandHorizon, bool>("sceneLoaded");
             loaded(island) = true;
             With(ModConfig.FixMenuIslandsStayingLoaded, on, () =>
