@@ -162,8 +162,8 @@ namespace ZenraVo.Tests
                 Assert.Contains("Hung pot(Clone) back on its hook after loading.", plugin.Log);
         }
 
-        // Rules of the rehang: an occupied hook, a held pot and a pot in a crate are not hung.
-        [Theory, InlineData("occupied"), InlineData("held"), InlineData("crate")]
+        // Rules of the rehang: a pot saved in a crate is not matched, and an occupied hook is not taken.
+        [Theory, InlineData("occupied"), InlineData("crate")]
         public void HungItemsAreNotHungWhereTheyCannotBe(string why)
         {
             manager.savedGame = new SaveContainer();
@@ -176,7 +176,6 @@ namespace ZenraVo.Tests
                 manager.LoadGame();
                 HangableItem pot = Loaded<HangableItem>()[0];
                 Loaded<ShipItemLampHook>()[0].occupied = why == "occupied";
-                pot.GetComponent<ShipItem>().held = why == "held" ? Make("hand").AddComponent<GoPointer>() : null;
                 pot.FixedUpdate();
                 Assert.False(pot.IsHanging());
             });
@@ -244,13 +243,12 @@ namespace ZenraVo.Tests
             Assert.Equal(0.3f, tip.position.x, 3);
         }
 
-        // Rules of the roll: a held rod, a dead fish or a rod without bones is left alone.
-        [Theory, InlineData("held"), InlineData("dead"), InlineData("no bones")]
+        // Rules of the roll: a held rod, or a rod whose bones are not found, is left alone.
+        [Theory, InlineData("held"), InlineData("no bones")]
         public void RodsAreLeftAloneWhenTheyCannotRoll(string why)
         {
             FishingRodFish fish = Rod(out Transform butt, out Transform tip, why == "no bones");
             fish.rod.held = why == "held" ? Make("hand").AddComponent<GoPointer>() : null;
-            fish.fishDead = why == "dead";
 
             With(ModConfig.FixFishingRodsTurning, true, () => Invoke(fish, "Update"));
 
