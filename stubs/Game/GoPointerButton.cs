@@ -1,0 +1,38 @@
+// Stands in for the game's GoPointerButton (Assembly-CSharp). A plain stand-in written from the mod's calls.
+using UnityEngine;
+
+public partial class GoPointerButton : MonoBehaviour
+{
+    // What a click turns on; the unactivate and unclick calls turn it off again.
+    public bool activated;
+    public GoPointer activePointer;
+    public bool clicked;
+
+    public void OnActivate(GoPointer pointer)
+    {
+        activated = true;
+        activePointer = pointer;
+        clicked = true;
+    }
+
+    public void OnUnactivate()
+    {
+        activated = false;
+    }
+
+    public void OnUnactivate(GoPointer pointer)
+    {
+        if (activePointer == pointer) activePointer = null;
+    }
+
+    public void Unclick()
+    {
+        clicked = false;
+    }
+
+    // A plain button takes no item.
+    public virtual bool OnItemClick(PickupableItem heldItem)
+    {
+        return false;
+    }
+}
