@@ -7,11 +7,10 @@ public partial class CookableFood : ShipItem
     public ParticleSystem particles;
     public float currentHeat;
 
-    // The particle system plays as it wakes, with the emission it was made with.
+    // Waking leaves the particles emitting as they were made, so they give off a puff.
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void Awake()
     {
-        if (particles != null) particles.Play();
     }
 
     // Food smokes once it is hot.

@@ -6,9 +6,9 @@ public partial class CookableFoodKettle : CookableFood
 {
     public ParticleSystem boilParticles;
 
+    // Waking leaves the particles emitting as they were made, so they give off a puff.
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void Awake()
     {
-        if (boilParticles != null) boilParticles.Play();
     }
 }

@@ -4,10 +4,10 @@ using UnityEngine;
 
 public partial class CookableFoodSoup : CookableFood
 {
+    // Waking leaves the particles emitting as they were made, so they give off a puff.
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void Awake()
     {
-        if (particles != null) particles.Play();
     }
 
     // Soup steams once it is hot.

@@ -94,10 +94,10 @@ namespace ZenraVo.Tests
                 Host.Focus(true);
                 Host.Frame(delay);
                 Input.Press(KeyCode.Mouse0);
-                Input.Press(GameInput.GetKeyCode(InputName.Use, false, false));
+                Input.Press(GameInput.GetKeyCode(InputName.UsePickup, false, false));
                 Assert.Equal(!swallowed, GameInput.GetKeyDown(InputName.A));
-                Assert.True(GameInput.GetKeyDown(InputName.Use));
-                Input.Release(GameInput.GetKeyCode(InputName.Use, false, false));
+                Assert.True(GameInput.GetKeyDown(InputName.UsePickup));
+                Input.Release(GameInput.GetKeyCode(InputName.UsePickup, false, false));
             });
         }
 
