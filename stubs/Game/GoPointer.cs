@@ -1,0 +1,92 @@
+// Stand-in for the game's GoPointer (host: the game, Assembly-CSharp). A plain stand-in written from the mod's calls.
+using System.Runtime.CompilerServices;
+using UnityEngine;
+
+public partial class GoPointer : MonoBehaviour
+{
+    // The hand pointer goes by four names in the mod; Other is a pointer that is not the hand.
+    public enum PointerType { HAND = 0, Mouse = 0, Move = 0, Interact = 0, Other = 1 }
+
+    public PointerType type;
+    public GoPointerTargeter targeter;
+    private PickupableItem heldItem;
+    private GoPointerButton pointedAtButton;
+    private GoPointerButton stickyClickedButton;
+    private float currentLookDistance;
+    private Ray raycastRay;
+    private RaycastHit hit;
+
+    public PickupableItem GetHeldItem() { return heldItem; }
+
+    public GoPointerTargeter GetTargeter() { return targeter; }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void PickUpItem(PickupableItem item)
+    {
+        heldItem = item;
+        item.held = this;
+    }
+
+    // Refuses an obstructed item unless its checker allows it; OnDrop runs while the item is still held.
+    public void DropItem()
+    {
+        ShipItem item = heldItem as ShipItem;
+        if (item != null && item.colChecker != null && item.colChecker.obstructed && !item.colChecker.allowObstructedDropping)
+        {
+            return;
+        }
+        if (item != null)
+        {
+            item.OnDrop();
+        }
+        heldItem.held = null;
+        heldItem = null;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void FixedUpdate()
+    {
+        DoRaycast();
+    }
+
+    // Points at the button on the collider straight ahead, or at nothing.
+    private void DoRaycast()
+    {
+        raycastRay = new Ray(transform.position, transform.forward);
+        GoPointerButton button = null;
+        float distance = 0f;
+        if (Physics.Raycast(raycastRay, out hit, 1.8f, -1))
+        {
+            button = hit.collider.GetComponent<GoPointerButton>();
+            distance = hit.distance;
+        }
+        if (button != pointedAtButton)
+        {
+            if (pointedAtButton != null) pointedAtButton.ForceUnlook();
+            if (button != null) button.Look();
+        }
+        pointedAtButton = button;
+        currentLookDistance = button != null ? distance : 0f;
+    }
+
+    // The wheel turns the held item; a wall fitting's preview shows at its attach point; the throw
+    // key throws only while nothing is pointed at.
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void LateUpdate()
+    {
+        if (heldItem == null)
+        {
+            return;
+        }
+        heldItem.heldRotationOffset += GameInput.GetScrollAxis() * 10f;
+        ShipItem fitting = heldItem as ShipItem;
+        if (fitting != null && fitting.wallAttachment && fitting.inRangeOfWall && targeter != null && targeter.targeter != null)
+        {
+            targeter.targeter.transform.SetPositionAndRotation(fitting.GetAttachPos(), fitting.GetAttachRot());
+        }
+        if (GameInput.GetKeyUp(InputName.Throw) && pointedAtButton == null)
+        {
+            DropItem();
+        }
+    }
+}

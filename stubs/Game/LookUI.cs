@@ -1,0 +1,18 @@
+// Stand-in for the game's LookUI (host: the game, Assembly-CSharp). A plain stand-in written from the mod's calls.
+using System.Runtime.CompilerServices;
+using UnityEngine;
+
+public partial class LookUI : MonoBehaviour
+{
+    public TextMesh controlsText;
+
+    // Only an item has a controls hint to write; other buttons leave the text as it was.
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void ShowLookText(GoPointerButton button)
+    {
+        if (button is PickupableItem && controlsText != null)
+        {
+            controlsText.text = "hint of " + button.name;
+        }
+    }
+}

@@ -1,0 +1,36 @@
+// Stand-in for the game's ShipItem (host: the game, Assembly-CSharp). A plain stand-in written from the mod's calls.
+using System.Runtime.CompilerServices;
+using UnityEngine;
+
+public partial class ShipItem : PickupableItem
+{
+    public bool sold;
+    public bool nailed;
+    public bool wallAttachment;
+    public bool forceDisableRedOutline;
+    public bool inRangeOfWall;
+    public int inventorySlot = -1;
+    public ItemRigidbody itemRigidbodyC;
+    public PickupableItemCollisionChecker colChecker;
+    public Transform currentActualBoat;
+    public Transform currentWalkCol;
+    // The wall spot found for a fitting, in the walk collider's world.
+    public Vector3 attachPos;
+    public Quaternion attachRot = Quaternion.identity;
+
+    public int GetCurrentInventorySlot() { return inventorySlot; }
+
+    public Vector3 GetAttachPos() { return attachPos; }
+
+    public Quaternion GetAttachRot() { return attachRot; }
+
+    // A fitting in range of a wall is hung there.
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void OnDrop()
+    {
+        if (wallAttachment && inRangeOfWall && itemRigidbodyC != null)
+        {
+            itemRigidbodyC.attached = true;
+        }
+    }
+}
