@@ -1,25 +1,61 @@
-// Stand-in for the game's GameInput (host: the game, Assembly-CSharp). A plain stand-in written from the mod's calls.
+// Plain stand-in for the game's GameInput: each input has a primary, a secondary and a controller
+// key, read through UnityEngine.Input. A and ToolMouseButton are the left mouse button.
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 
-public partial class GameInput
+public static partial class GameInput
 {
-    public static bool GetKeyDown(InputName inputName) { return Input.GetKeyDown(Key(inputName)); }
+    public static bool controllerEnabled;
 
-    public static bool GetKey(InputName inputName) { return Input.GetKey(Key(inputName)); }
+    // The stand-in's own: what the mouse wheel turned this frame.
+    public static float scrollAxis;
 
-    public static bool GetKeyUp(InputName inputName) { return Input.GetKeyUp(Key(inputName)); }
-
-    public static float GetScrollAxis() { return Input.GetAxis("Mouse ScrollWheel"); }
-
-    // The throw and its modifier share one key.
-    private static KeyCode Key(InputName inputName)
+    private static readonly Dictionary<InputName, KeyCode[]> Keys = new Dictionary<InputName, KeyCode[]>
     {
-        switch (inputName)
-        {
-            case InputName.A:
-            case InputName.ToolMouseButton: return KeyCode.Mouse0;
-            case InputName.Cancel: return KeyCode.Escape;
-            default: return KeyCode.Mouse1;
-        }
+        { InputName.A, new[] { KeyCode.Mouse0, KeyCode.None, KeyCode.JoystickButton0 } },
+        { InputName.ToolMouseButton, new[] { KeyCode.Mouse0, KeyCode.None, KeyCode.JoystickButton0 } },
+        { InputName.LMB, new[] { KeyCode.Mouse0, KeyCode.None, KeyCode.None } },
+        { InputName.buttonclick, new[] { KeyCode.Mouse0, KeyCode.None, KeyCode.None } },
+        { InputName.RMB, new[] { KeyCode.Mouse1, KeyCode.None, KeyCode.None } },
+        { InputName.Use, new[] { KeyCode.Mouse1, KeyCode.None, KeyCode.JoystickButton1 } },
+        { InputName.UsePickup, new[] { KeyCode.E, KeyCode.None, KeyCode.JoystickButton2 } },
+        { InputName.Throw, new[] { KeyCode.Mouse0, KeyCode.None, KeyCode.JoystickButton3 } },
+        { InputName.ModifierForThrow, new[] { KeyCode.LeftShift, KeyCode.None, KeyCode.None } },
+        { InputName.Cancel, new[] { KeyCode.Escape, KeyCode.None, KeyCode.JoystickButton1 } },
+    };
+
+    public static KeyCode GetKeyCode(InputName inputName, bool secondary, bool controller)
+    {
+        return Keys[inputName][controller ? 2 : secondary ? 1 : 0];
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static bool GetKeyDown(InputName inputName)
+    {
+        return Read(inputName, Input.GetKeyDown);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static bool GetKey(InputName inputName)
+    {
+        return Read(inputName, Input.GetKey);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static bool GetKeyUp(InputName inputName)
+    {
+        return Read(inputName, Input.GetKeyUp);
+    }
+
+    public static float GetScrollAxis()
+    {
+        return scrollAxis;
+    }
+
+    private static bool Read(InputName inputName, System.Func<KeyCode, bool> read)
+    {
+        return read(GetKeyCode(inputName, false, false)) || read(GetKeyCode(inputName, true, false))
+            || (controllerEnabled && read(GetKeyCode(inputName, false, true)));
     }
 }

@@ -1,9 +1,14 @@
-// Stand-in for the game's InputName (host: the game, Assembly-CSharp). A plain stand-in written from the mod's calls.
+// Plain stand-in for the game's InputName: the names of the game's bound inputs that the mod reads.
 public enum InputName
 {
     A,
-    ToolMouseButton,
     Cancel,
+    LMB,
     ModifierForThrow,
-    Throw
+    RMB,
+    Throw,
+    ToolMouseButton,
+    Use,
+    UsePickup,
+    buttonclick
 }
