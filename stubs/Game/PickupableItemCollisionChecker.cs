@@ -18,13 +18,13 @@ public partial class PickupableItemCollisionChecker : MonoBehaviour
         }
         obstructed = false;
         Collider own = item.GetComponent<Collider>();
-        if (own != null)
+        Collider[] near = new Collider[16];
+        int count = own != null ? Physics.OverlapCapsuleNonAlloc(own.bounds.center, own.bounds.center, own.bounds.extents.magnitude, near, -1) : 0;
+        for (int i = 0; i < count; i++)
         {
-            Bounds box = own.bounds;
-            foreach (Collider other in Physics.OverlapBox(box.center, box.extents, Quaternion.identity))
-            {
-                obstructed |= !other.transform.IsChildOf(item.transform);
-            }
+            Collider other = near[i];
+            obstructed |= !other.transform.IsChildOf(item.transform) && Physics.ComputePenetration(own, own.transform.position,
+                own.transform.rotation, other, other.transform.position, other.transform.rotation, out _, out _);
         }
         item.enableRedOutline = obstructed;
     }

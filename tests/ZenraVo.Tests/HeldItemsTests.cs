@@ -53,11 +53,12 @@ namespace ZenraVo.Tests
             pointer.PickUpItem(a);
             With(ModConfig.FixThrowing, on, () =>
             {
-                Input.Press(KeyCode.Mouse1);
+                Input.Press(KeyCode.LeftShift);
                 pointer.FixedUpdate();
                 Assert.Equal(on ? null : b, Field<GoPointerButton>(pointer, "pointedAtButton"));
                 Assert.Equal(!on, b.isLookedAt);
-                Input.Release(KeyCode.Mouse1);
+                Input.Press(KeyCode.Mouse0);
+                Input.Release(KeyCode.Mouse0);
                 pointer.LateUpdate();
                 Assert.Equal(on ? null : pointer, a.held);
             });
@@ -82,7 +83,7 @@ namespace ZenraVo.Tests
             if (rule.StartsWith("pointer")) pointer.type = GoPointer.PointerType.Other;
             With(ModConfig.FixThrowing, true, () =>
             {
-                Input.Press(KeyCode.Mouse1);
+                Input.Press(KeyCode.LeftShift);
                 pointer.FixedUpdate();
                 Assert.Equal(kept ? b : null, Field<GoPointerButton>(pointer, "pointedAtButton"));
                 // A clicked target is forgotten but not unlooked.
@@ -99,8 +100,8 @@ namespace ZenraVo.Tests
             {
                 GoPointer pointer = Pointer();
                 ShipItem thrown = Fitting(pointer);
-                Input.Press(KeyCode.Mouse1);
-                Input.Release(KeyCode.Mouse1);
+                Input.Press(KeyCode.Mouse0);
+                Input.Release(KeyCode.Mouse0);
                 pointer.LateUpdate();
                 Assert.Null(thrown.held);
                 Assert.Equal(!on, thrown.itemRigidbodyC.attached);
@@ -160,7 +161,8 @@ namespace ZenraVo.Tests
             {
                 (GoPointer pointer, ShipItem fitting, GameObject preview) = Aboard();
                 pointer.LateUpdate();
-                Host.FixedStep(fitting.itemRigidbodyC.MoveRigidbodyToWalkCol);
+                Time.inFixedTimeStep = true;
+                fitting.itemRigidbodyC.MoveRigidbodyToWalkCol();
                 Near(on ? new Vector3(100.866f, 1f, 0.5f) : new Vector3(100.5f, 1f, 0f), fitting.itemRigidbodyC.transform.position);
                 Near(on ? new Vector3(10.433f, 1f, -0.25f) : new Vector3(100.5f, 1f, 0f), preview.transform.position);
             });
@@ -207,7 +209,7 @@ namespace ZenraVo.Tests
             GameState.inCursorMenu = menu;
             With(ModConfig.FixHeldItemTurningInMenus, on, () =>
             {
-                Input.Scroll(1f);
+                GameInput.scrollAxis = 1f;
                 pointer.LateUpdate();
                 Assert.Equal(turn, item.heldRotationOffset);
             });
@@ -302,8 +304,9 @@ namespace ZenraVo.Tests
             finally
             {
                 option.Value = old;
-                Input.Release(KeyCode.Mouse1);
-                Input.Release(KeyCode.Escape);
+                Time.inFixedTimeStep = false;
+                GameInput.scrollAxis = 0f;
+                foreach (KeyCode key in new[] { KeyCode.LeftShift, KeyCode.Mouse0, KeyCode.Escape }) Input.Release(key);
                 Host.Frame();
             }
         }
