@@ -1,4 +1,4 @@
-// Stand-in for the game's LookUI (host: the game, Assembly-CSharp). A plain stand-in written from the mod's calls.
+// Plain stand-in for the game's LookUI (Assembly-CSharp): only the members the mod calls, with simple working bodies.
 using System.Runtime.CompilerServices;
 using UnityEngine;
 

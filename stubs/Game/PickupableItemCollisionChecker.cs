@@ -1,4 +1,4 @@
-// Stand-in for the game's PickupableItemCollisionChecker (host: the game, Assembly-CSharp). A plain stand-in written from the mod's calls.
+// Plain stand-in for the game's PickupableItemCollisionChecker (Assembly-CSharp): only the members the mod calls, with simple working bodies.
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
