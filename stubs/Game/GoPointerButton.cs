@@ -1,12 +1,22 @@
-// Stands in for the game's GoPointerButton (Assembly-CSharp). A plain stand-in written from the mod's calls.
+// Plain stand-in for the game's GoPointerButton (Assembly-CSharp): only the members the mod calls, with simple working bodies.
 using UnityEngine;
 
 public partial class GoPointerButton : MonoBehaviour
 {
+    public bool enableRedOutline;
+    public bool isLookedAt;
+    public bool isClicked;
+
     // What a click turns on; the unactivate and unclick calls turn it off again.
     public bool activated;
     public GoPointer activePointer;
     public bool clicked;
+
+    public bool IsCliked() { return isClicked; }
+
+    public void Look() { isLookedAt = true; }
+
+    public void ForceUnlook() { isLookedAt = false; }
 
     public void OnActivate(GoPointer pointer)
     {

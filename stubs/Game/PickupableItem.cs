@@ -1,5 +1,6 @@
-// Stands in for the game's PickupableItem (Assembly-CSharp). A plain stand-in written from the mod's calls.
+// Plain stand-in for the game's PickupableItem (Assembly-CSharp): only the members the mod calls, with simple working bodies.
 public partial class PickupableItem : GoPointerButton
 {
     public GoPointer held;
+    public float heldRotationOffset;
 }

@@ -105,9 +105,9 @@ namespace ZenraVo.Tests
         {
             var pointer = Make<GoPointer>();
             if (item != null) pointer.PickUpItem(item);
-            Set(pointer, "pointedAtButton", button);
             pointer.LateUpdate();
             Host.Frame();
+            Set(pointer, "pointedAtButton", button);
             Input.Press(KeyCode.Mouse0);
             pointer.LateUpdate();
             Host.Frame();
