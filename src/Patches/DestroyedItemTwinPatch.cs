@@ -56,7 +56,7 @@ namespace ZenraVo.Patches
             {
                 // Checked on each call rather than at patch time, so turning the fix off takes
                 // effect without removing the patch.
-                if (!FixGuard.IsOn(ModConfig.FixBoatShakingWhenCutting))
+                if (!FixGuard.IsOn(ModConfig.FixBoatShaking))
                 {
                     return;
                 }
@@ -71,7 +71,7 @@ namespace ZenraVo.Patches
             }
             catch (System.Exception e)
             {
-                FixGuard.Stop(ModConfig.FixBoatShakingWhenCutting, e);
+                FixGuard.Stop(ModConfig.FixBoatShaking, e);
             }
         }
     }

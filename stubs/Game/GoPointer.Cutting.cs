@@ -1,0 +1,9 @@
+// Plain stand-in for the game's GoPointer (Assembly-CSharp): the player's pointer.
+using UnityEngine;
+
+public partial class GoPointer : MonoBehaviour
+{
+	private GoPointerButton pointedAtButton;
+
+	public ShipItem GetPointedAtItem() => pointedAtButton as ShipItem;
+}
