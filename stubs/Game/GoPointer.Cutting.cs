@@ -3,7 +3,5 @@ using UnityEngine;
 
 public partial class GoPointer : MonoBehaviour
 {
-	private GoPointerButton pointedAtButton;
-
 	public ShipItem GetPointedAtItem() => pointedAtButton as ShipItem;
 }

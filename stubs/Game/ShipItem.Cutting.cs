@@ -4,9 +4,6 @@ using UnityEngine;
 
 public partial class ShipItem : PickupableItem
 {
-	public bool sold;
-	public ItemRigidbody itemRigidbodyC;
-	public Transform currentActualBoat;
 
 	// Stand-in only: the box sizes of the pieces a cut or a chop turns this item into.
 	public Vector3[] pieceSizes = new Vector3[0];
