@@ -1,0 +1,12 @@
+// Stands in for the game's GameState (Assembly-CSharp): a plain stand-in, written from the mod's calls.
+using UnityEngine;
+
+public partial class GameState
+{
+    public static bool sleeping;
+    public static bool inBed;
+    public static bool inCursorMenu;
+
+    // The hull of the boat the player is on, or null.
+    public static Transform currentBoat;
+}
