@@ -26,7 +26,7 @@ public partial class GoPointer : MonoBehaviour
 
     public bool MainButtonDown()
     {
-        return Input.GetMouseButtonDown(0);
+        return GameInput.GetKeyDown(InputName.A);
     }
 
     // A press of the main button clicks the button pointed at.
