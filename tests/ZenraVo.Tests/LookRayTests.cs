@@ -194,27 +194,28 @@ namespace ZenraVo.Tests
             Assert.Null(PointedAt(pointer));
         }
 
-        // Runs the item body's fixed step for a pot in a stove on the player's boat moving at 1 m/s; true when
-        // the pot's transform was written.
-        private bool PotWritten(Action<ShipItem, ItemRigidbody> change = null)
+        // Runs the item body's fixed step for a pot in a stove on the player's boat moving at 1 m/s, whose own
+        // body lags a step (x 0.02) behind its drawing; true when body and drawing are together again after it.
+        private bool PotSynced(Action<ShipItem, ItemRigidbody> change = null)
         {
             var boat = Make("boat", Vector3.zero, 0f);
             boat.AddComponent<Rigidbody>().velocity = new Vector3(1f, 0f, 0f);
             GameState.currentBoat = boat.transform;
             var pot = Item<ShipItem>("pot", 1f, 0.1f, boat.transform);
             pot.currentActualBoat = boat.transform;
+            var potBody = pot.gameObject.AddComponent<Rigidbody>();
+            potBody.isKinematic = true;
+            potBody.position = new Vector3(-0.02f, 0f, 1f);
             var body = Make("pot body", Vector3.zero, 0f).AddComponent<ItemRigidbody>();
             AccessTools.FieldRefAccess<ItemRigidbody, ShipItem>("item")(body) = pot;
             AccessTools.FieldRefAccess<ItemRigidbody, bool>("onBoat")(body) = true;
             body.inStove = true;
             change?.Invoke(pot, body);
-            var at = pot.transform.localPosition;
-            pot.transform.hasChanged = false;
 
             AccessTools.Method(typeof(ItemRigidbody), "FixedUpdate").Invoke(body, null);
 
-            Assert.Equal(at, pot.transform.localPosition);
-            return pot.transform.hasChanged;
+            Assert.Equal(new Vector3(0f, 0f, 1f), pot.transform.position);
+            return potBody.position.x == 0f;
         }
 
         // Modes: 0 Ray correction, 1 Body correction, 2 Off.
@@ -222,11 +223,11 @@ namespace ZenraVo.Tests
         [InlineData(1, true)]
         [InlineData(0, false)]
         [InlineData(2, false)]
-        public void AimingOnMovingBoatsByBody(int mode, bool written)
+        public void AimingOnMovingBoatsByBody(int mode, bool synced)
         {
             ModConfig.FixAimingOnMovingBoats.Value = (AimingFixMode)mode;
 
-            Assert.Equal(written, PotWritten());
+            Assert.Equal(synced, PotSynced());
         }
 
         // Not out of the stove, held, in a crate (layer 26) or on another boat than the player's.
@@ -239,7 +240,7 @@ namespace ZenraVo.Tests
         {
             ModConfig.FixAimingOnMovingBoats.Value = AimingFixMode.BodyCorrection;
 
-            Assert.False(PotWritten((pot, body) =>
+            Assert.False(PotSynced((pot, body) =>
             {
                 body.inStove = state != "outOfStove";
                 pot.held = state == "held" ? Pointer() : null;
