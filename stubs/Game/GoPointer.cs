@@ -36,6 +36,7 @@ public partial class GoPointer : MonoBehaviour
         if (pointedAtButton != null && MainButtonDown())
         {
             clickedButton = pointedAtButton;
+            clickedButton.clicked = true;
         }
     }
 }

@@ -18,9 +18,12 @@ public partial class GoPointerButton : MonoBehaviour
         looked = false;
     }
 
-    // The game's own spelling; no click is held in this stand-in.
+    // Whether a pointer clicked this button.
+    public bool clicked;
+
+    // The game's own spelling.
     public bool IsCliked()
     {
-        return false;
+        return clicked;
     }
 }
