@@ -1,12 +1,5 @@
-// Stands in for the game's GameState (Assembly-CSharp): a plain stand-in, written from the mod's calls.
-using UnityEngine;
-
+// Stands in for the game's GameState (Assembly-CSharp). A plain stand-in written from the mod's calls.
 public partial class GameState
 {
-    public static bool sleeping;
-    public static bool inBed;
     public static bool inCursorMenu;
-
-    // The hull of the boat the player is on, or null.
-    public static Transform currentBoat;
 }

@@ -1,4 +1,4 @@
-// Stands in for the game's GoPointer (Assembly-CSharp), the look ray part: a plain stand-in, written from the mod's calls.
+// Stands in for the game's GoPointer (Assembly-CSharp), the look ray part. A plain stand-in written from the mod's calls.
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
@@ -7,10 +7,8 @@ public partial class GoPointer : MonoBehaviour
     // Everything but layer 2, the engine's "Ignore Raycast".
     private const int LookMask = ~(1 << 2);
 
-    private PickupableItem heldItem;
     private Ray raycastRay;
     private RaycastHit hit;
-    private GoPointerButton pointedAtButton;
     private float currentLookDistance;
 
     // The pose held big items are placed at, relative to the pointer.
@@ -41,5 +39,10 @@ public partial class GoPointer : MonoBehaviour
         }
         pointedAtButton = button;
         currentLookDistance = button != null ? hit.distance : 0f;
+    }
+
+    public bool MainButtonDown()
+    {
+        return GameInput.GetKeyDown(InputName.A);
     }
 }

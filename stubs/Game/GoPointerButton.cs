@@ -1,29 +1,38 @@
-// Stands in for the game's GoPointerButton (Assembly-CSharp): a plain stand-in, written from the mod's calls.
+// Stands in for the game's GoPointerButton (Assembly-CSharp). A plain stand-in written from the mod's calls.
 using UnityEngine;
 
 public partial class GoPointerButton : MonoBehaviour
 {
-    public bool allowPlacingItems;
-
-    // Whether a pointer looks at this button (drawn as its outline in the game).
-    public bool looked;
-
-    public void Look(GoPointer pointer)
-    {
-        looked = true;
-    }
-
-    public void ForceUnlook()
-    {
-        looked = false;
-    }
-
-    // Whether a pointer clicked this button.
+    // What a click turns on; the unactivate and unclick calls turn it off again.
+    public bool activated;
+    public GoPointer activePointer;
     public bool clicked;
 
-    // The game's own spelling.
-    public bool IsCliked()
+    public void OnActivate(GoPointer pointer)
     {
-        return clicked;
+        activated = true;
+        activePointer = pointer;
+        clicked = true;
+    }
+
+    public void OnUnactivate()
+    {
+        activated = false;
+    }
+
+    public void OnUnactivate(GoPointer pointer)
+    {
+        if (activePointer == pointer) activePointer = null;
+    }
+
+    public void Unclick()
+    {
+        clicked = false;
+    }
+
+    // A plain button takes no item.
+    public virtual bool OnItemClick(PickupableItem heldItem)
+    {
+        return false;
     }
 }

@@ -1,8 +1,5 @@
-// Stands in for the game's PickupableItem (Assembly-CSharp): a plain stand-in, written from the mod's calls.
-using UnityEngine;
-
+// Stands in for the game's PickupableItem (Assembly-CSharp). A plain stand-in written from the mod's calls.
 public partial class PickupableItem : GoPointerButton
 {
-    // The pointer that holds the item, or null.
     public GoPointer held;
 }

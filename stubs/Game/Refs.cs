@@ -1,4 +1,4 @@
-// Stands in for the game's Refs (Assembly-CSharp): a plain stand-in, written from the mod's calls.
+// Stands in for the game's Refs (Assembly-CSharp). A plain stand-in written from the mod's calls.
 using UnityEngine;
 
 public partial class Refs

@@ -1,19 +1,20 @@
-// Stands in for the game's ShipItem (Assembly-CSharp): a plain stand-in, written from the mod's calls.
-using UnityEngine;
+// Stands in for the game's ShipItem (Assembly-CSharp). A plain stand-in written from the mod's calls.
+using System.Runtime.CompilerServices;
 
 public partial class ShipItem : PickupableItem
 {
     public bool big;
-    public bool nailed;
-    public bool unclickable;
 
-    // The boat the item is on and that boat's walk collider copy.
-    public Transform currentActualBoat;
-    public Transform currentWalkCol;
+    private SaveablePrefab saveable;
 
-    // Whether the held item may be used on the button looked at.
-    public virtual bool AllowOnItemClick(GoPointerButton lookedAtButton)
+    public SaveablePrefab Getsaveable()
     {
-        return false;
+        return saveable;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void Awake()
+    {
+        saveable = GetComponent<SaveablePrefab>();
     }
 }

@@ -1,4 +1,4 @@
-// Stands in for the game's ShipItemInkSet, the charting kit (Assembly-CSharp): a plain stand-in, written from the mod's calls.
+// Stands in for the game's ShipItemInkSet, the charting kit (Assembly-CSharp). A plain stand-in written from the mod's calls.
 using System.Runtime.CompilerServices;
 using UnityEngine;
 

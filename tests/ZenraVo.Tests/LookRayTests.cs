@@ -319,7 +319,8 @@ namespace ZenraVo.Tests
                 }
             });
 
-            Assert.Equal(desk, clicked);
+            // The game's LateUpdate clicks nothing while a cursor menu is open.
+            Assert.Equal(state == "cursorMenu" ? null : desk, clicked);
             Assert.False(cup.looked);
         }
 
