@@ -13,9 +13,6 @@ public partial class GoPointer : MonoBehaviour
     private GoPointerButton clickedButton;
     private GoPointerButton pointedAtButton;
     private GoPointerButton stickyClickedButton;
-    private float currentLookDistance;
-    private Ray raycastRay;
-    private RaycastHit hit;
 
     public PickupableItem GetHeldItem() { return heldItem; }
 
@@ -50,26 +47,6 @@ public partial class GoPointer : MonoBehaviour
     public void FixedUpdate()
     {
         DoRaycast();
-    }
-
-    // Points at the button on the collider straight ahead, or at nothing.
-    private void DoRaycast()
-    {
-        raycastRay = new Ray(transform.position, transform.forward);
-        GoPointerButton button = null;
-        float distance = 0f;
-        if (Physics.Raycast(raycastRay, out hit, 1.8f, -1))
-        {
-            button = hit.collider.GetComponent<GoPointerButton>();
-            distance = hit.distance;
-        }
-        if (button != pointedAtButton)
-        {
-            if (pointedAtButton != null) pointedAtButton.ForceUnlook();
-            if (button != null) button.Look();
-        }
-        pointedAtButton = button;
-        currentLookDistance = button != null ? distance : 0f;
     }
 
     // The wheel turns the held item and a wall fitting's preview shows at its attach point, menu or

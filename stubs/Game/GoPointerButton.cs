@@ -4,19 +4,11 @@ using UnityEngine;
 public partial class GoPointerButton : MonoBehaviour
 {
     public bool enableRedOutline;
-    public bool isLookedAt;
-    public bool isClicked;
 
     // What a click turns on; the unactivate and unclick calls turn it off again.
     public bool activated;
     public GoPointer activePointer;
     public bool clicked;
-
-    public bool IsCliked() { return isClicked; }
-
-    public void Look() { isLookedAt = true; }
-
-    public void ForceUnlook() { isLookedAt = false; }
 
     public void OnActivate(GoPointer pointer)
     {

@@ -56,7 +56,7 @@ namespace ZenraVo.Tests
                 Input.Press(KeyCode.LeftShift);
                 pointer.FixedUpdate();
                 Assert.Equal(on ? null : b, Field<GoPointerButton>(pointer, "pointedAtButton"));
-                Assert.Equal(!on, b.isLookedAt);
+                Assert.Equal(!on, b.looked);
                 Input.Press(KeyCode.Mouse0);
                 Input.Release(KeyCode.Mouse0);
                 pointer.LateUpdate();
@@ -77,7 +77,7 @@ namespace ZenraVo.Tests
             ShipItem b = Button<ShipItem>("B", new Vector3(0, 0, 1.5f));
             pointer.PickUpItem(rule.StartsWith("hammer") ? Make<ShipItemHammer>("hammer") : Make<ShipItem>("A"));
             b.nailed = true;
-            b.isClicked = rule == "clicked target";
+            b.clicked = rule == "clicked target";
             GameState.inCursorMenu = rule == "cursor menu";
             if (rule == "cancel held") Input.Press(KeyCode.Escape);
             if (rule.StartsWith("pointer")) pointer.type = GoPointer.PointerType.Other;
@@ -87,7 +87,7 @@ namespace ZenraVo.Tests
                 pointer.FixedUpdate();
                 Assert.Equal(kept ? b : null, Field<GoPointerButton>(pointer, "pointedAtButton"));
                 // A clicked target is forgotten but not unlooked.
-                Assert.True(b.isLookedAt);
+                Assert.True(b.looked);
             });
         }
 
