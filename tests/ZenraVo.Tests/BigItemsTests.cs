@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using BepInEx.Configuration;
 using HarmonyLib;
 using UnityEngine;
@@ -10,16 +11,27 @@ namespace ZenraVo.Tests
     // Big items: barrels after drinking and from the cart, carried items vanishing, rotation centre.
     // The hand sits at (0, 1.7, 0): its big hold is (0, 1.2, 1.5) in the world, its small hold (0.3, 1.4, 0.6).
     [Collection("Plugin")]
-    public class BigItemsTests
+    public class BigItemsTests : IDisposable
     {
         private static readonly AccessTools.FieldRef<GoPointer, Vector3> BigItemLocalPos =
             AccessTools.FieldRefAccess<GoPointer, Vector3>("bigItemLocalPos");
         private static readonly Vector3 BigHold = new Vector3(0f, 1.2f, 1.5f);
         private readonly PluginFixture plugin;
+        private readonly List<GameObject> made = new List<GameObject>();
 
         public BigItemsTests(PluginFixture plugin)
         {
             this.plugin = plugin;
+            // The texts turn to the main camera; without one, the rotation fix stops itself for the run.
+            if (Camera.main == null)
+            {
+                Make<Camera>("camera", new Vector3(0f, 1.7f, -1f)).tag = "MainCamera";
+            }
+        }
+
+        public void Dispose()
+        {
+            made.ForEach(UnityEngine.Object.Destroy);
         }
 
         [Theory]
@@ -120,7 +132,7 @@ namespace ZenraVo.Tests
 
         // An obstacle sphere of the given radius under the checker's sphere (radius 0.5); NaN and
         // infinite radii give NaN and infinite answers from the penetration test.
-        private static void CheckPush(bool on)
+        private void CheckPush(bool on)
         {
             var checker = Make<PickupableItemCollisionChecker>("checker", new Vector3(1000f, 0f, 0f));
             checker.gameObject.AddComponent<SphereCollider>();
@@ -193,21 +205,18 @@ namespace ZenraVo.Tests
             Assert.True(Vector3.Distance(expected, actual) < 1e-3f, $"expected {expected}, got {actual.ToString("F4")}");
         }
 
-        private static T Make<T>(string name, Vector3 position) where T : Component
+        private T Make<T>(string name, Vector3 position) where T : Component
         {
             var go = new GameObject(name);
+            made.Add(go);
             go.transform.position = position;
             return go.AddComponent<T>();
         }
 
-        private static GoPointer MakeHand()
+        private GoPointer MakeHand()
         {
             var hand = Make<GoPointer>("hand", new Vector3(0f, 1.7f, 0f));
             hand.lookUI = Make<LookUI>("look ui", Vector3.zero);
-            if (Camera.main == null)
-            {
-                Make<Camera>("camera", new Vector3(0f, 1.7f, -1f)).tag = "MainCamera";
-            }
             return hand;
         }
 
@@ -225,7 +234,7 @@ namespace ZenraVo.Tests
         }
 
         // A big item whose drawn mesh, on the item itself or on a child, has its middle 0.5 above the pivot.
-        private static PickupableItem MakeBigItem(Vector3 position, bool meshOnChild, bool drawn)
+        private PickupableItem MakeBigItem(Vector3 position, bool meshOnChild, bool drawn)
         {
             var item = Make<PickupableItem>("big item", position);
             item.big = true;
