@@ -1,8 +1,7 @@
-// Plain stand-in for the game's GoPointer (Assembly-CSharp): the player's hand. A held big item is
-// placed each LateUpdate from the private big hold (bigItemLocalPos, pushed out of colliders into
+// Plain stand-in for the game's GoPointer (Assembly-CSharp): the hand's hold. LateUpdate places a
+// held big item from the private big hold (bigItemLocalPos, pushed out of colliders into
 // decolLocalPos, turned by bigItemLocalRot and the item's heldRotationOffset about its pivot); a
 // small item goes to the small hold, and the big hold follows it there.
-using System.Runtime.CompilerServices;
 using UnityEngine;
 
 public partial class GoPointer : MonoBehaviour
@@ -11,36 +10,11 @@ public partial class GoPointer : MonoBehaviour
     public static readonly Vector3 SmallHoldPos = new Vector3(0.3f, -0.3f, 0.6f);
 
     public LookUI lookUI;
-    private PickupableItem heldItem;
     private Vector3 bigItemLocalPos;
     private Vector3 decolLocalPos;
     private Quaternion bigItemLocalRot;
 
-    public PickupableItem GetHeldItem()
-    {
-        return heldItem;
-    }
-
-    public void PickUpItem(PickupableItem item)
-    {
-        heldItem = item;
-        item.held = this;
-        bigItemLocalPos = BigHoldPos;
-        decolLocalPos = BigHoldPos;
-        bigItemLocalRot = Quaternion.identity;
-    }
-
-    public void DropItem()
-    {
-        if (heldItem != null)
-        {
-            heldItem.held = null;
-        }
-        heldItem = null;
-    }
-
-    [MethodImpl(MethodImplOptions.NoInlining)]
-    private void LateUpdate()
+    private void PlaceHeldItem()
     {
         if (heldItem == null)
         {

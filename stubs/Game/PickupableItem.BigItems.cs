@@ -6,7 +6,6 @@ using UnityEngine;
 public partial class PickupableItem : GoPointerButton
 {
     public bool big;
-    public GoPointer held;
     public float heldRotationOffset;
     public PickupableItemCollisionChecker colChecker;
 }
