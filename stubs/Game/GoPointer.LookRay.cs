@@ -11,10 +11,6 @@ public partial class GoPointer : MonoBehaviour
     private RaycastHit hit;
     private float currentLookDistance;
 
-    // The pose held big items are placed at, relative to the pointer.
-    private Vector3 bigItemLocalPos;
-    private Vector3 decolLocalPos;
-    private Quaternion bigItemLocalRot = Quaternion.identity;
 
     // Casts the look ray from the pointer and points at the button the hit collider's own object holds.
     [MethodImpl(MethodImplOptions.NoInlining)]

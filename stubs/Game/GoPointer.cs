@@ -23,6 +23,9 @@ public partial class GoPointer : MonoBehaviour
     {
         heldItem = item;
         item.held = this;
+        bigItemLocalPos = BigHoldPos;
+        decolLocalPos = BigHoldPos;
+        bigItemLocalRot = Quaternion.identity;
     }
 
     // Refuses an obstructed item unless its checker allows it; OnDrop runs while the item is still held.
@@ -49,10 +52,11 @@ public partial class GoPointer : MonoBehaviour
         DoRaycast();
     }
 
-    // The wheel turns the held item and a wall fitting's preview shows at its attach point, menu or
-    // not. Clicks: a press on the pointed button clicks it; on release the click ends, and a release
-    // (or a throw) that points at nothing while holding an item drops the item. While a cursor menu
-    // is open the pointer takes no clicks, so a release there is missed.
+    // The wheel turns the held item; a wall fitting's preview shows at its attach point, and any
+    // other held item is placed in the hand, menu or not. Clicks: a press on the pointed button
+    // clicks it; on release the click ends, and a release (or a throw) that points at nothing while
+    // holding an item drops the item. While a cursor menu is open the pointer takes no clicks, so a
+    // release there is missed.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void LateUpdate()
     {
@@ -63,6 +67,10 @@ public partial class GoPointer : MonoBehaviour
             if (fitting != null && fitting.wallAttachment && fitting.inRangeOfWall && targeter != null && targeter.targeter != null)
             {
                 targeter.targeter.transform.SetPositionAndRotation(fitting.GetAttachPos(), fitting.GetAttachRot());
+            }
+            else
+            {
+                PlaceHeldItem();
             }
         }
 

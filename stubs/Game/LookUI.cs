@@ -1,4 +1,5 @@
-// Plain stand-in for the game's LookUI (Assembly-CSharp): only the members the mod calls, with simple working bodies.
+// Plain stand-in for the game's LookUI (Assembly-CSharp): the 3D text shown for a looked-at
+// button or a held item, put at the thing's pivot.
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
@@ -10,9 +11,16 @@ public partial class LookUI : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void ShowLookText(GoPointerButton button)
     {
+        transform.position = button.transform.position;
         if (button is PickupableItem && controlsText != null)
         {
             controlsText.text = "hint of " + button.name;
         }
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void ShowHoldText(PickupableItem item)
+    {
+        transform.position = item.transform.position;
     }
 }

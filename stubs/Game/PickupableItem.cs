@@ -2,5 +2,4 @@
 public partial class PickupableItem : GoPointerButton
 {
     public GoPointer held;
-    public float heldRotationOffset;
 }

@@ -4,7 +4,6 @@ using UnityEngine;
 
 public partial class ShipItem : PickupableItem
 {
-    public bool big;
     public bool sold;
     public bool nailed;
     public bool wallAttachment;
@@ -12,7 +11,6 @@ public partial class ShipItem : PickupableItem
     public bool inRangeOfWall;
     public int inventorySlot = -1;
     public ItemRigidbody itemRigidbodyC;
-    public PickupableItemCollisionChecker colChecker;
     public Transform currentActualBoat;
     public Transform currentWalkCol;
     // The wall spot found for a fitting, in the walk collider's world.
