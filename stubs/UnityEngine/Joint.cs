@@ -17,6 +17,7 @@ namespace UnityEngine
 			set
 			{
 				connected = value;
+				lostBody = false;
 				if (!autoConfigureConnectedAnchor || transform == null) return;
 				Vector3 world = transform.TransformPoint(anchor);
 				connectedAnchor = value != null ? value.transform.InverseTransformPoint(world) : world;

@@ -155,6 +155,25 @@ namespace ZenraVo.Tests
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
+        public void ABoatSwitchedOffAndOnHoldsItsSpringsAgainAFrameLater(bool on)
+        {
+            line.MoorTo(cleat);
+            Host.Frame();
+            Vector3 anchor = spring.connectedAnchor;
+            With(ModConfig.FixMooredBoatsComingLoose, on, () =>
+            {
+                boat.gameObject.SetActive(false);
+                boat.gameObject.SetActive(true);
+                Assert.False(spring.holdsConnectedBody);
+                Host.Frame();
+            });
+            Assert.Equal(on, spring.holdsConnectedBody);
+            Assert.Equal(anchor, spring.connectedAnchor);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
         public void ALoadedLineKeepsItsLength(bool on)
         {
             TieSaveAndLoad();
