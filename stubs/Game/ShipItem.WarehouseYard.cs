@@ -2,7 +2,7 @@
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
-public partial class ShipItem : MonoBehaviour
+public partial class ShipItem
 {
 	public bool sold;
 	public int currentInventorySlot = -1;
