@@ -1,7 +1,7 @@
 // Stands in for the game's GameState (Assembly-CSharp), the look ray part. A plain stand-in written from the mod's calls.
 using UnityEngine;
 
-public partial class GameState
+public static partial class GameState
 {
     public static bool sleeping;
     public static bool inBed;

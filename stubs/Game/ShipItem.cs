@@ -21,6 +21,7 @@ public partial class ShipItem : PickupableItem
 
     public SaveablePrefab Getsaveable()
     {
+        if (saveable == null) saveable = GetComponent<SaveablePrefab>();
         return saveable;
     }
 

@@ -50,7 +50,7 @@ namespace ZenraVo.Tests
             spring = cleatObject.AddComponent<SpringJoint>();
             cleat = cleatObject.AddComponent<GPButtonDockMooring>();
             SaveLoadManager.instance = Make("Manager").AddComponent<SaveLoadManager>();
-            SaveLoadManager.instance.currentObjects = new[] { lineObject.AddComponent<SaveableObject>() };
+            SaveLoadManager.instance.AddObject(lineObject.AddComponent<SaveableObject>());
         }
 
         private GameObject Make(string name)
@@ -89,7 +89,7 @@ namespace ZenraVo.Tests
                 if (text == null) save.modData = null; else save.modData[key] = text;
             }
             Build(CleatAt + new Vector3(cleatShift, 0f, 0f));
-            SaveLoadManager.instance.loadedSave = save;
+            SaveLoadManager.instance.savedGame = save;
             SaveLoadManager.instance.LoadGame();
         }
 
