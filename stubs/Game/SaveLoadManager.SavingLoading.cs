@@ -68,6 +68,7 @@ public partial class SaveLoadManager : MonoBehaviour
         {
             save.savedPrefabs.Add(prefab.PrepareSaveData());
         }
+        SaveModData();
         save.modData = GameState.modData;
         savedGame = save;
         busy = false;

@@ -18,6 +18,12 @@ public partial class SaveablePrefab : MonoBehaviour
         Register();
     }
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void RegisterToSave()
+    {
+        registered = true;
+    }
+
     public void Register()
     {
         registered = true;

@@ -6,9 +6,6 @@ using UnityEngine;
 
 public partial class ShipItem : PickupableItem
 {
-    // The boat the item is on; null off a boat.
-    public Transform currentActualBoat;
-
     // Out of the house: the item belongs to the boat it is on, or to none.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void ExitHouse(Collider house)

@@ -4,11 +4,6 @@ using UnityEngine;
 
 public partial class ShipItem : PickupableItem
 {
-    public SaveablePrefab Getsaveable()
-    {
-        return GetComponent<SaveablePrefab>();
-    }
-
     // The game's own clean-up when the item is destroyed. It does not take the item off the save
     // list (the fault FixFailedSaves mends).
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -8,4 +8,7 @@ public partial class SaveObjectData
     public Vector3 position;
     public bool owned;
     public object customization;
+    // For a mooring line: whether it was tied, and its length.
+    public bool extraSetting;
+    public float extraValue;
 }
