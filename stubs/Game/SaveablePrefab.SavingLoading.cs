@@ -43,6 +43,7 @@ public partial class SaveablePrefab : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public SavePrefabData PrepareSaveData()
     {
-        return new SavePrefabData { instanceId = instanceId, prefabIndex = prefabIndex, position = transform.position };
+        return new SavePrefabData { instanceId = instanceId, prefabIndex = prefabIndex, position = transform.position,
+            itemParentObject = GetParentObject(), crateId = currentCrateId };
     }
 }
