@@ -5,6 +5,7 @@ using HarmonyLib;
 using UnityEngine;
 using Xunit;
 using ZenraVo.Configuration;
+using static ZenraVo.Tests.PluginFixture;
 
 namespace ZenraVo.Tests
 {
@@ -39,7 +40,7 @@ namespace ZenraVo.Tests
         [InlineData(false)]
         public void BarrelsAfterDrinking(bool on)
         {
-            WithOption(ModConfig.FixBarrelsAfterDrinking, on, () =>
+            With(ModConfig.FixBarrelsAfterDrinking, on, () =>
             {
                 var hand = MakeHand();
                 var barrel = Make<ShipItemBottle>("barrel", Vector3.zero);
@@ -101,7 +102,7 @@ namespace ZenraVo.Tests
         [InlineData(true, true, true, false)]
         public void BarrelsFromTheCart(bool on, bool big, bool held, bool bigAfter)
         {
-            WithOption(ModConfig.FixBarrelsFromTheCart, on, () =>
+            With(ModConfig.FixBarrelsFromTheCart, on, () =>
             {
                 var barrel = Make<ShipItemBottle>("barrel", Vector3.zero);
                 barrel.big = big;
@@ -164,7 +165,7 @@ namespace ZenraVo.Tests
         [InlineData(true, false, false)]
         public void RotationCenter(bool on, bool meshOnChild, bool drawn)
         {
-            WithOption(ModConfig.FixRotationCenter, on, () =>
+            With(ModConfig.FixRotationCenter, on, () =>
             {
                 var hand = MakeHand();
                 var item = MakeBigItem(Vector3.zero, meshOnChild, drawn);
@@ -190,7 +191,7 @@ namespace ZenraVo.Tests
         [InlineData(true, false, 0f)]
         public void RotationCenterLookText(bool on, bool big, float height)
         {
-            WithOption(ModConfig.FixRotationCenter, on, () =>
+            With(ModConfig.FixRotationCenter, on, () =>
             {
                 var item = MakeBigItem(new Vector3(5f, 0f, 5f), false, true);
                 item.big = big;
@@ -247,20 +248,6 @@ namespace ZenraVo.Tests
             meshHolder.AddComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(new Vector3(0f, 0.5f, 0f), Vector3.one) };
             meshHolder.AddComponent<MeshRenderer>().enabled = drawn;
             return item;
-        }
-
-        private static void WithOption(ConfigEntry<bool> option, bool value, Action test)
-        {
-            bool before = option.Value;
-            option.Value = value;
-            try
-            {
-                test();
-            }
-            finally
-            {
-                option.Value = before;
-            }
         }
     }
 }

@@ -5,6 +5,7 @@ using HarmonyLib;
 using UnityEngine;
 using Xunit;
 using ZenraVo.Configuration;
+using static ZenraVo.Tests.PluginFixture;
 
 namespace ZenraVo.Tests
 {
@@ -63,14 +64,6 @@ namespace ZenraVo.Tests
         private static void Run(object target, string method, params object[] args)
         {
             AccessTools.Method(target.GetType(), method).Invoke(target, args);
-        }
-
-        private static void With(ConfigEntry<bool> option, bool on, Action act)
-        {
-            bool was = option.Value;
-            option.Value = on;
-            try { act(); }
-            finally { option.Value = was; }
         }
 
         // Ties the line, lets it out by 2, saves, and loads the save into a fresh scene whose cleat

@@ -9,6 +9,7 @@ using Xunit;
 using ZenraVo.Configuration;
 using ZenraVo.Runtime;
 using Object = UnityEngine.Object;
+using static ZenraVo.Tests.PluginFixture;
 
 namespace ZenraVo.Tests
 {
@@ -406,20 +407,6 @@ namespace ZenraVo.Tests
         private static void Invoke(object target, string method)
         {
             target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target, null);
-        }
-
-        private static void With(ConfigEntry<bool> option, bool value, Action body)
-        {
-            bool was = option.Value;
-            option.Value = value;
-            try
-            {
-                body();
-            }
-            finally
-            {
-                option.Value = was;
-            }
         }
     }
 }

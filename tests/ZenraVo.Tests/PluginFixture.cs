@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using BepInEx;
+using BepInEx.Configuration;
 using HarmonyLib;
 using UnityEngine;
 using Xunit;
@@ -23,6 +24,21 @@ namespace ZenraVo.Tests
         public string Log => File.ReadAllText(Path.Combine(Folder, "LogOutput.log"));
 
         public string SettingsFile => Path.Combine(Folder, "config", Plugin.PLUGIN_GUID + ".cfg");
+
+        // Runs the body with the option set to the value, then sets it back.
+        public static void With<T>(ConfigEntry<T> option, T value, Action body)
+        {
+            T was = option.Value;
+            option.Value = value;
+            try
+            {
+                body();
+            }
+            finally
+            {
+                option.Value = was;
+            }
+        }
 
         // Takes out the patches of an earlier start, then starts again with the given settings file.
         public Plugin Start(string settings)

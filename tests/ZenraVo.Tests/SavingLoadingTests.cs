@@ -8,6 +8,7 @@ using Xunit;
 using ZenraVo.Configuration;
 using ZenraVo.Runtime;
 using Object = UnityEngine.Object;
+using static ZenraVo.Tests.PluginFixture;
 
 namespace ZenraVo.Tests
 {
@@ -434,20 +435,6 @@ namespace ZenraVo.Tests
                 Host.Frame(0.05f);
                 if (NotificationUi.instance != null)
                     Invoke(NotificationUi.instance, "Update");
-            }
-        }
-
-        private static void With<T>(BepInEx.Configuration.ConfigEntry<T> option, T value, Action body)
-        {
-            T was = option.Value;
-            option.Value = value;
-            try
-            {
-                body();
-            }
-            finally
-            {
-                option.Value = was;
             }
         }
     }
