@@ -98,6 +98,7 @@ namespace ZenraVo.Tests
                 Assert.Equal(!swallowed, GameInput.GetKeyDown(InputName.A));
                 Assert.True(GameInput.GetKeyDown(InputName.UsePickup));
                 Input.Release(GameInput.GetKeyCode(InputName.UsePickup, false, false));
+                Assert.True(FixGuard.IsOn(ModConfig.FixFocusClick));
             });
         }
 

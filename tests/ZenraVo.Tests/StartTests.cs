@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
-using BepInEx.Configuration;
 using Xunit;
 using ZenraVo.Configuration;
 
@@ -31,6 +30,8 @@ namespace ZenraVo.Tests
                 Assert.Contains("  Skip repair dialog: True", log);
                 Assert.Equal(39, Regex.Matches(log, @"\]   \S.*: ").Count);
                 Assert.DoesNotContain("Could not apply", log);
+                Assert.Contains("Patched GoPointer.DoRaycast", log);
+                Assert.Contains("Patched SaveLoadManager.LoadGame", log);
                 Assert.EndsWith("ZenraVo v1.2.0 loaded." + Environment.NewLine, log);
                 Assert.Contains("Skip repair dialog = true", File.ReadAllText(plugin.SettingsFile));
             }
@@ -95,27 +96,33 @@ namespace ZenraVo.Tests
         [Fact]
         public void AFailingFixStopsItselfOnce()
         {
-            var config = new ConfigFile(Path.Combine(plugin.Folder, "guard.cfg"), false);
-            var fix = config.Bind("Test", "Fix guarded", true, new ConfigDescription("test"));
-            var mode = config.Bind("Test", "Fix guarded mode", AimingFixMode.RayCorrection, new ConfigDescription("test"));
-            Assert.True(FixGuard.IsOn(fix) && FixGuard.IsOn(fix, "part") && FixGuard.IsOn(mode, AimingFixMode.RayCorrection));
-            Assert.False(FixGuard.IsOn(mode, AimingFixMode.BodyCorrection));
+            try
+            {
+                var fix = ModConfig.FixWarehouseYard;
+                var mode = ModConfig.FixAimingOnMovingBoats;
+                Assert.True(FixGuard.IsOn(fix) && FixGuard.IsOn(fix, "part") && FixGuard.IsOn(mode, AimingFixMode.RayCorrection));
+                Assert.False(FixGuard.IsOn(mode, AimingFixMode.BodyCorrection));
 
-            FixGuard.Stop(fix, "part", new InvalidOperationException("part broke"));
-            Assert.True(FixGuard.IsOn(fix));
-            Assert.True(FixGuard.IsOn(fix, "other part"));
-            Assert.False(FixGuard.IsOn(fix, "part"));
+                FixGuard.Stop(fix, "part", new InvalidOperationException("part broke"));
+                Assert.True(FixGuard.IsOn(fix));
+                Assert.True(FixGuard.IsOn(fix, "other part"));
+                Assert.False(FixGuard.IsOn(fix, "part"));
 
-            FixGuard.Stop(fix, new InvalidOperationException("first"));
-            FixGuard.Stop(fix, new InvalidOperationException("second"));
-            Assert.True(fix.Value);
-            Assert.False(FixGuard.IsOn(fix));
-            Assert.False(FixGuard.IsOn(fix, "other part"));
-            Assert.True(FixGuard.IsOn(mode, AimingFixMode.RayCorrection));
-            var log = plugin.Log;
-            Assert.Contains("\"Fix guarded\" ran into an error and is off for part until the game restarts", log);
-            Assert.Contains("\"Fix guarded\" ran into an error and is off until the game restarts: System.InvalidOperationException: first", log);
-            Assert.DoesNotContain("second", log);
+                FixGuard.Stop(fix, new InvalidOperationException("first"));
+                FixGuard.Stop(fix, new InvalidOperationException("second"));
+                Assert.True(fix.Value);
+                Assert.False(FixGuard.IsOn(fix));
+                Assert.False(FixGuard.IsOn(fix, "other part"));
+                Assert.True(FixGuard.IsOn(mode, AimingFixMode.RayCorrection));
+                var log = plugin.Log;
+                Assert.Contains("\"Fix warehouse yard\" ran into an error and is off for part until the game restarts", log);
+                Assert.Contains("\"Fix warehouse yard\" ran into an error and is off until the game restarts: System.InvalidOperationException: first", log);
+                Assert.DoesNotContain("second", log);
+            }
+            finally
+            {
+                plugin.Start(null);
+            }
         }
     }
 }
