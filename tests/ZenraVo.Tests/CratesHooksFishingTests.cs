@@ -78,15 +78,31 @@ namespace ZenraVo.Tests
             Assert.Equal(-2, crate[2].GetParentObject());
         }
 
-        // The saving and sinking paths match the parents too.
-        [Theory, InlineData("SaveGame"), InlineData("CacheItemsOnSinking")]
-        public void CrateParentsAreMatchedBeforeSavingAndSinking(string method)
+        // Job: a save writes a crate's items under the crate's parent.
+        [Theory, InlineData(true), InlineData(false)]
+        public void CratesKeepTheirItemsOnSave(bool on)
+        {
+            Owner(4);
+            SaveablePrefab[] crate = Crate(4, 7, -2);
+
+            With(ModConfig.FixItemsFallingOutOfCrates, on, () =>
+            {
+                manager.SaveGame();
+                Host.Frame();
+            });
+
+            Assert.Equal(on ? new[] { 4, 4, -2 } : new[] { 4, 7, -2 },
+                crate.Select(item => manager.savedGame.savedPrefabs.Single(data => data.instanceId == item.instanceId).itemParentObject));
+        }
+
+        // The sinking path matches the parents too.
+        [Fact]
+        public void CrateParentsAreMatchedBeforeSinking()
         {
             SaveableObject boat = Owner(4);
             SaveablePrefab[] crate = Crate(4, 7, -2);
 
-            object target = method == "SaveGame" ? manager : (object)boat.localItems;
-            With(ModConfig.FixItemsFallingOutOfCrates, true, () => target.GetType().GetMethod(method).Invoke(target, null));
+            With(ModConfig.FixItemsFallingOutOfCrates, true, boat.localItems.CacheItemsOnSinking);
 
             Assert.Equal(new[] { 4, 4, -2 }, crate.Select(item => item.GetParentObject()));
         }
