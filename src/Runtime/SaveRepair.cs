@@ -59,9 +59,10 @@ namespace ZenraVo.Runtime
         /// </summary>
         public static SaveRepairReport RepairSave(SaveContainer save)
         {
-            // Both are replaced on every load, so counts and held items from an earlier load never
+            // These are replaced on every load, so entries and held items from an earlier load never
             // carry over.
             loadReport = new SaveRepairReport();
+            cacheReport = null;
             heldItems = new List<SavePrefabData>();
             if (!FixGuard.IsOn(ModConfig.FixFailedLoads))
             {

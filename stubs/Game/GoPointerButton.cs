@@ -15,6 +15,7 @@ public partial class GoPointerButton : MonoBehaviour
         activated = true;
         activePointer = pointer;
         clicked = true;
+        OnActivate();
     }
 
     public void OnUnactivate()

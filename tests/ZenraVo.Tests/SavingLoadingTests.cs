@@ -17,6 +17,7 @@ namespace ZenraVo.Tests
     {
         private const string OtherMod = "other.mod";
         private static bool failSaving;
+        private static SaveablePrefab failedLoad;
 
         private readonly PluginFixture plugin;
         private readonly List<GameObject> made = new List<GameObject>();
@@ -103,6 +104,7 @@ namespace ZenraVo.Tests
                         Assert.Throws<InvalidOperationException>(manager.LoadGame);
                 });
                 Assert.Equal(on ? new[] { 2 } : new int[0], manager.GetCurrentPrefabs().Select(item => item.instanceId));
+                Assert.Equal(on, failedLoad == null);
                 if (on)
                 {
                     Run(2f);
@@ -136,7 +138,7 @@ namespace ZenraVo.Tests
                 SaveRepairButton[] buttons = Object.FindObjectsOfType<SaveRepairButton>();
                 Assert.Equal(3, buttons.Length);
 
-                buttons[1].OnActivate();
+                buttons[1].OnActivate(null);
                 Assert.False(SaveRepairDialog.IsOpen);
                 Assert.Equal(1f, Time.timeScale);
                 SaveContainer before = manager.savedGame;
@@ -167,6 +169,7 @@ namespace ZenraVo.Tests
             });
 
             notice.text = string.Empty;
+            AccessTools.FieldRefAccess<NotificationUi, float>("timer")(NotificationUi.instance) = 0f;
             manager.savedGame = new SaveContainer();
             manager.LoadGame();
             Run(2f);
@@ -304,10 +307,13 @@ namespace ZenraVo.Tests
             }
         }
 
-        private static void BrokenLoad(SavePrefabData data)
+        private static void BrokenLoad(SaveablePrefab __instance, SavePrefabData data)
         {
             if (data.instanceId == 666)
+            {
+                failedLoad = __instance;
                 throw new InvalidOperationException("another mod's load failed");
+            }
         }
 
         private static void BrokenSave()
