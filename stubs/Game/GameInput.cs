@@ -1,5 +1,6 @@
 // Plain stand-in for the game's GameInput: each input has a primary, a secondary and a controller
-// key, read through UnityEngine.Input. A and ToolMouseButton are the left mouse button.
+// key, read through UnityEngine.Input. A and ToolMouseButton are the left mouse button; the throw
+// is the throw modifier's key, let go.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
@@ -20,7 +21,7 @@ public static partial class GameInput
         { InputName.RMB, new[] { KeyCode.Mouse1, KeyCode.None, KeyCode.None } },
         { InputName.Use, new[] { KeyCode.Mouse1, KeyCode.None, KeyCode.JoystickButton1 } },
         { InputName.UsePickup, new[] { KeyCode.E, KeyCode.None, KeyCode.JoystickButton2 } },
-        { InputName.Throw, new[] { KeyCode.Mouse0, KeyCode.None, KeyCode.JoystickButton3 } },
+        { InputName.Throw, new[] { KeyCode.LeftShift, KeyCode.None, KeyCode.JoystickButton3 } },
         { InputName.ModifierForThrow, new[] { KeyCode.LeftShift, KeyCode.None, KeyCode.None } },
         { InputName.Cancel, new[] { KeyCode.Escape, KeyCode.None, KeyCode.JoystickButton1 } },
     };

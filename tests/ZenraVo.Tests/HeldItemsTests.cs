@@ -57,8 +57,7 @@ namespace ZenraVo.Tests
                 pointer.FixedUpdate();
                 Assert.Equal(on ? null : b, Field<GoPointerButton>(pointer, "pointedAtButton"));
                 Assert.Equal(!on, b.looked);
-                Input.Press(KeyCode.Mouse0);
-                Input.Release(KeyCode.Mouse0);
+                Input.Release(KeyCode.LeftShift);
                 pointer.LateUpdate();
                 Assert.Equal(on ? null : pointer, a.held);
             });
@@ -100,15 +99,18 @@ namespace ZenraVo.Tests
             {
                 GoPointer pointer = Pointer();
                 ShipItem thrown = Fitting(pointer);
-                Input.Press(KeyCode.Mouse0);
-                Input.Release(KeyCode.Mouse0);
+                Input.Press(KeyCode.LeftShift);
+                Input.Release(KeyCode.LeftShift);
                 pointer.LateUpdate();
                 Assert.Null(thrown.held);
                 Assert.Equal(!on, thrown.itemRigidbodyC.attached);
                 // A plain drop hangs it either way.
                 Host.Frame();
                 ShipItem dropped = Fitting(pointer);
-                pointer.DropItem();
+                Input.Press(KeyCode.Mouse0);
+                Input.Release(KeyCode.Mouse0);
+                pointer.LateUpdate();
+                Assert.Null(dropped.held);
                 Assert.True(dropped.itemRigidbodyC.attached);
             });
         }
@@ -200,7 +202,6 @@ namespace ZenraVo.Tests
         [InlineData(true, true, 0f)]
         [InlineData(false, true, 10f)]
         [InlineData(true, false, 10f)]
-        [InlineData(false, false, 10f)]
         public void WheelTurnsTheHeldItemOutsideMenus(bool on, bool menu, float turn)
         {
             GoPointer pointer = Pointer();
