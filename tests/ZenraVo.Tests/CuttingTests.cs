@@ -5,6 +5,7 @@ using HarmonyLib;
 using UnityEngine;
 using Xunit;
 using ZenraVo.Configuration;
+using static ZenraVo.Tests.PluginFixture;
 
 namespace ZenraVo.Tests
 {
@@ -52,15 +53,13 @@ namespace ZenraVo.Tests
 		[InlineData(false)]
 		public void KnifePiecesLieInARowOverTheItem(bool on)
 		{
-			ModConfig.FixPiecePlacement.Value = on;
-			try
+			With(ModConfig.FixPiecePlacement, on, () =>
 			{
 				KnifeOver(out _).OnAltActivate();
 
 				Assert.Equal(on ? new[] { -0.31f, 0f, 0.31f } : new[] { 5f, 5f, 5f }, Xs(), new Near());
 				Assert.All(Pieces(), p => Assert.Equal(1f, p.transform.position.y, 3));
-			}
-			finally { ModConfig.FixPiecePlacement.Value = true; }
+			});
 		}
 
 		[Theory]
@@ -68,8 +67,7 @@ namespace ZenraVo.Tests
 		[InlineData(false)]
 		public void ChoppedLogsPileOnTheDeck(bool on)
 		{
-			ModConfig.FixPiecePlacement.Value = on;
-			try
+			With(ModConfig.FixPiecePlacement, on, () =>
 			{
 				Make<BoxCollider>("deck", new Vector3(0f, -0.5f, 0f)).size = new Vector3(10f, 1f, 10f);
 				var shelf = Make<ShipItem>("shelf", new Vector3(0f, 0.1f, 0f));
@@ -88,12 +86,11 @@ namespace ZenraVo.Tests
 					Assert.All(Pieces(), p => Assert.InRange(p.transform.position.x, -0.5f, 0.5f));
 				}
 				else Assert.All(ys, y => Assert.Equal(-2.9f, y, 3));
-			}
-			finally { ModConfig.FixPiecePlacement.Value = true; }
+			});
 		}
 
 		[Fact]
-		public void KnifeLeavesUnsoldItemsAndUnheldCutsAlone()
+		public void KnifeLeavesUnsoldItemsAndUnheldKnivesAlone()
 		{
 			var knife = KnifeOver(out var fish);
 			fish.sold = false;
@@ -103,6 +100,7 @@ namespace ZenraVo.Tests
 			knife.held = null;
 			knife.OnAltActivate();
 			Assert.Equal(3, Pieces().Length);
+			Assert.True(FixGuard.IsOn(ModConfig.FixPiecePlacement, "the knife"));
 		}
 
 		[Fact]
@@ -128,8 +126,7 @@ namespace ZenraVo.Tests
 		[InlineData(false)]
 		public void DisabledBodyTakesItsSubcollidersOffTheBoat(bool on)
 		{
-			ModConfig.FixBoatShaking.Value = on;
-			try
+			With(ModConfig.FixBoatShaking, on, () =>
 			{
 				var body = Make<ItemRigidbody>("rack body", Vector3.zero);
 				body.gameObject.layer = 12;
@@ -139,8 +136,7 @@ namespace ZenraVo.Tests
 				body.DisableColliders();
 
 				Assert.Equal(on ? 12 : 0, leg.gameObject.layer);
-			}
-			finally { ModConfig.FixBoatShaking.Value = true; }
+			});
 		}
 
 		[Theory]
@@ -148,8 +144,7 @@ namespace ZenraVo.Tests
 		[InlineData(false)]
 		public void CutItemGoesWithoutKnockingTheBoat(bool on)
 		{
-			ModConfig.FixBoatShaking.Value = on;
-			try
+			With(ModConfig.FixBoatShaking, on, () =>
 			{
 				// An item without a body of its own goes quietly either way.
 				var loose = Make<ShipItem>("loose fish", Vector3.zero);
@@ -162,8 +157,7 @@ namespace ZenraVo.Tests
 				barrel.DestroyItem();
 
 				Assert.Equal(!on, barrel.shookBoat);
-			}
-			finally { ModConfig.FixBoatShaking.Value = true; }
+			});
 		}
 
 		sealed class Near : IEqualityComparer<float>
