@@ -1,5 +1,6 @@
 // Plain stand-in for the game's SaveLoadManager (Assembly-CSharp): keeps the scene's saved objects
-// and the registered items, writes them into a SaveContainer and builds them back from one.
+// and the registered items, writes them into a SaveContainer (a mooring line with its tie and length,
+// a boat with its customization) and builds them back from one.
 using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -62,7 +63,15 @@ public partial class SaveLoadManager : MonoBehaviour
         var save = new SaveContainer();
         foreach (SaveableObject saved in currentObjects)
         {
-            save.savedObjects.Add(new SaveObjectData { sceneIndex = saved.sceneIndex, position = saved.transform.position });
+            var data = new SaveObjectData { sceneIndex = saved.sceneIndex, position = saved.transform.position };
+            PickupableBoatMooringRope line = saved.GetComponent<PickupableBoatMooringRope>();
+            if (line != null)
+            {
+                data.extraSetting = line.IsMoored();
+                data.extraValue = Mathf.Sqrt(line.currentRopeLengthSquared);
+            }
+            data.customization = saved.GetComponent<SaveableBoatCustomization>();
+            save.savedObjects.Add(data);
         }
         foreach (SaveablePrefab prefab in currentPrefabs)
         {

@@ -72,9 +72,9 @@ namespace ZenraVo.Tests
         {
             line.MoorTo(cleat);
             line.ChangeRopeLength(2f);
-            SaveLoadManager.instance.SaveModData();
-            var save = new SaveContainer { modData = new Dictionary<string, string>(GameState.modData) };
-            save.savedObjects.Add(new SaveObjectData { sceneIndex = 0, position = line.transform.position, extraSetting = line.IsMoored(), extraValue = 4f });
+            SaveLoadManager.instance.SaveGame();
+            Host.Frame();
+            SaveContainer save = SaveLoadManager.instance.savedGame;
             if (editModData != null)
             {
                 string key = "com.melterio.fixes.mooringLineLengths";
@@ -176,11 +176,11 @@ namespace ZenraVo.Tests
         }
 
         // A saved length above 50 counts as none, so the measured distance is taken; a malformed
-        // line is skipped; with no mod data the game's own saved value (4) is the length.
+        // line is skipped; with no mod data the game's own saved length is the length.
         [Theory]
         [InlineData("0=60", 3.041)]
         [InlineData("x=1\n0\n0=4.5", 4.5)]
-        [InlineData(null, 4.0)]
+        [InlineData(null, 5.041)]
         public void SavedLengthsAreReadByTheRules(string modData, double expected)
         {
             TieSaveAndLoad(editModData: _ => modData);
