@@ -201,11 +201,6 @@ namespace ZenraVo.Tests
             });
         }
 
-        private static void Near(Vector3 expected, Vector3 actual)
-        {
-            Assert.True(Vector3.Distance(expected, actual) < 1e-3f, $"expected {expected}, got {actual.ToString("F4")}");
-        }
-
         private T Make<T>(string name, Vector3 position) where T : Component
         {
             var go = new GameObject(name);
@@ -224,7 +219,7 @@ namespace ZenraVo.Tests
         private static void Frame(GoPointer hand)
         {
             Host.Frame(0.05f);
-            AccessTools.Method(typeof(GoPointer), "LateUpdate").Invoke(hand, null);
+            Run(hand, "LateUpdate");
         }
 
         // One frame of a held bottle: the hand places it, then the bottle runs its late update.

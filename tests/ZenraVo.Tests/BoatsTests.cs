@@ -61,11 +61,6 @@ namespace ZenraVo.Tests
             return made;
         }
 
-        private static void Run(object target, string method, params object[] args)
-        {
-            AccessTools.Method(target.GetType(), method).Invoke(target, args);
-        }
-
         // Ties the line, lets it out by 2, saves, and loads the save into a fresh scene whose cleat
         // lies cleatShift further out.
         private void TieSaveAndLoad(float cleatShift = 0f, Func<string, string> editModData = null)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using BepInEx.Configuration;
 using HarmonyLib;
 using UnityEngine;
@@ -244,7 +243,7 @@ namespace ZenraVo.Tests
 
             With(ModConfig.FixFishingRodsTurning, on, () =>
             {
-                Invoke(fish, "Update");
+                Run(fish, "Update");
                 Assert.Equal(on ? -0.3f : 0.3f, tip.position.x, 3);
                 Assert.True(Vector3.Distance(buttAtRest, butt.position) < 1e-4f);
 
@@ -252,7 +251,7 @@ namespace ZenraVo.Tests
                 for (int frame = 0; frame < 300; frame++)
                 {
                     Host.Frame();
-                    Invoke(fish, "Update");
+                    Run(fish, "Update");
                 }
             });
 
@@ -267,7 +266,7 @@ namespace ZenraVo.Tests
             FishingRodFish fish = Rod(out Transform butt, out Transform tip, why == "no bones");
             fish.rod.held = why == "held" ? Make("hand").AddComponent<GoPointer>() : null;
 
-            With(ModConfig.FixFishingRodsTurning, true, () => Invoke(fish, "Update"));
+            With(ModConfig.FixFishingRodsTurning, true, () => Run(fish, "Update"));
 
             Assert.Equal(0.3f, tip.position.x, 3);
             if (why == "no bones")
@@ -297,10 +296,10 @@ namespace ZenraVo.Tests
 
             With(ModConfig.FixHungItemFacing, on, () =>
             {
-                Invoke(pot, "LateUpdate");
+                Run(pot, "LateUpdate");
                 boat.eulerAngles = new Vector3(0f, 30f, 0f);
                 pot.twist = 7f;
-                Invoke(pot, "LateUpdate");
+                Run(pot, "LateUpdate");
             });
             return pot.transform.eulerAngles.y;
         }
@@ -418,11 +417,6 @@ namespace ZenraVo.Tests
         private static SavePrefabData Data(int instanceId, int crateId, int parent, Vector3 position, int prefab = 0)
         {
             return new SavePrefabData { instanceId = instanceId, prefabIndex = prefab, crateId = crateId, itemParentObject = parent, position = position };
-        }
-
-        private static void Invoke(object target, string method)
-        {
-            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target, null);
         }
     }
 }

@@ -5,6 +5,7 @@ using HarmonyLib;
 using UnityEngine;
 using Xunit;
 using ZenraVo.Configuration;
+using static ZenraVo.Tests.PluginFixture;
 
 namespace ZenraVo.Tests
 {
@@ -287,11 +288,6 @@ namespace ZenraVo.Tests
             return (pointer, fitting, pointer.targeter.targeter);
         }
 
-        private static void Near(Vector3 expected, Vector3 actual)
-        {
-            Assert.True((expected - actual).magnitude < 0.001f, $"expected {expected}, got {actual}");
-        }
-
         private static T Field<T>(object instance, string name)
         {
             return Traverse.Create(instance).Field<T>(name).Value;
@@ -299,12 +295,9 @@ namespace ZenraVo.Tests
 
         private static void With(ConfigEntry<bool> option, bool value, Action act)
         {
-            bool old = option.Value;
-            option.Value = value;
-            try { act(); }
+            try { PluginFixture.With(option, value, act); }
             finally
             {
-                option.Value = old;
                 Time.inFixedTimeStep = false;
                 GameInput.scrollAxis = 0f;
                 foreach (KeyCode key in new[] { KeyCode.LeftShift, KeyCode.Mouse0, KeyCode.Escape }) Input.Release(key);

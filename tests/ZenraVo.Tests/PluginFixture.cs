@@ -40,6 +40,17 @@ namespace ZenraVo.Tests
             }
         }
 
+        public static void Near(Vector3 expected, Vector3 actual)
+        {
+            Assert.True(Vector3.Distance(expected, actual) < 1e-3f, $"expected {expected}, got {actual.ToString("F4")}");
+        }
+
+        // Calls a method by name, private ones too, as the game calls its own.
+        public static void Run(object target, string method, params object[] args)
+        {
+            AccessTools.Method(target.GetType(), method).Invoke(target, args);
+        }
+
         // Takes out the patches of an earlier start, then starts again with the given settings file.
         public Plugin Start(string settings)
         {

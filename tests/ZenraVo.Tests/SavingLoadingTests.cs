@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using HarmonyLib;
 using UnityEngine;
 using Xunit;
@@ -255,10 +254,10 @@ namespace ZenraVo.Tests
             {
                 manager.savedGame = new SaveContainer();
                 manager.LoadGame();
-                Invoke(island, "LateUpdate");
+                PluginFixture.Run(island, "LateUpdate");
                 Assert.True(loaded(island));
                 Host.Frame();
-                Invoke(island, "LateUpdate");
+                PluginFixture.Run(island, "LateUpdate");
             });
             Assert.Equal(!on, loaded(island));
             Assert.True(island.startingIsland);
@@ -428,11 +427,6 @@ namespace ZenraVo.Tests
             return child;
         }
 
-        private static void Invoke(object target, string method)
-        {
-            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, null);
-        }
-
         // Real seconds of frames, with the notification timer counting down as the game's Update does.
         private static void Run(float seconds)
         {
@@ -440,7 +434,7 @@ namespace ZenraVo.Tests
             {
                 Host.Frame(0.05f);
                 if (NotificationUi.instance != null)
-                    Invoke(NotificationUi.instance, "Update");
+                    PluginFixture.Run(NotificationUi.instance, "Update");
             }
         }
     }
