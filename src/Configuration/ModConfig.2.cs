@@ -344,12 +344,12 @@ namespace ZenraVo.Configuration
         {
             DisableFurnitureReachWithoutCrateFixes();
 
-            // These handlers do not look at which way the crate value changed; turning a crate fix
-            // on leaves furniture reach as it is, because the check only ever switches it off.
+            // These handlers check only when their crate fix is turned off; turning one on cannot
+            // break the rule, and the furniture handler below turns the two on one after the other.
             FixReachingIntoCrates.SettingChanged +=
-                (sender, args) => DisableFurnitureReachWithoutCrateFixes();
+                (sender, args) => { if (!FixReachingIntoCrates.Value) DisableFurnitureReachWithoutCrateFixes(); };
             FixItemsFallingOutOfCrates.SettingChanged +=
-                (sender, args) => DisableFurnitureReachWithoutCrateFixes();
+                (sender, args) => { if (!FixItemsFallingOutOfCrates.Value) DisableFurnitureReachWithoutCrateFixes(); };
             FixReachingBehindFurniture.SettingChanged += (sender, args) =>
             {
                 // Turning furniture reach off needs nothing from the crate fixes, so only a change
@@ -363,8 +363,8 @@ namespace ZenraVo.Configuration
                 // is left untouched.
                 if (!FixReachingIntoCrates.Value)
                 {
-                    // Changing Value raises this entry's SettingChanged as well, so its own
-                    // handler runs and calls DisableFurnitureReachWithoutCrateFixes.
+                    // Changing Value raises this entry's SettingChanged as well; its own handler
+                    // sees the fix on and leaves furniture reach as it is.
                     FixReachingIntoCrates.Value = true;
                 }
 

@@ -19,6 +19,9 @@ namespace ZenraVo.Patches
     [HarmonyPatch]
     internal static class WallAttachmentPatches
     {
+        /// <summary>The collision checker this patch allowed obstructed dropping on, until it is taken back.</summary>
+        private static PickupableItemCollisionChecker allowedChecker;
+
         static bool Prepare()
         {
             bool find = ZenraVo.Runtime.WallAttachment.IsSupported &&
@@ -53,7 +56,17 @@ namespace ZenraVo.Patches
             if (heldItem != null && heldItem.colChecker != null && GoesOnWall(heldItem))
             {
                 // Set in the prefix, before the pointer's LateUpdate for this frame runs.
+                if (!heldItem.colChecker.allowObstructedDropping)
+                {
+                    allowedChecker = heldItem.colChecker;
+                }
                 heldItem.colChecker.allowObstructedDropping = true;
+            }
+            else if (allowedChecker != null)
+            {
+                // Taken back once the fitting leaves wall range or the hand, or the fix is off.
+                allowedChecker.allowObstructedDropping = false;
+                allowedChecker = null;
             }
         }
 

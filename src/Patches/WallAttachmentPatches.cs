@@ -19,6 +19,9 @@ namespace ZenraVo.Patches
     [HarmonyPatch]
     internal static class WallAttachmentPatches
     {
+        /// <summary>The collision checker this patch allowed obstructed dropping on, until it is taken back.</summary>
+        private static PickupableItemCollisionChecker allowedChecker;
+
         /// <summary>Stops patching, with a warning, when the game has renamed or retyped what the fix reads.</summary>
         private static bool Prepare()
         {
@@ -56,7 +59,17 @@ namespace ZenraVo.Patches
             if (fitting != null && fitting.colChecker != null && GoesOnWall(fitting))
             {
                 // Set before the pointer's pass, so that pass already sees the allowance.
+                if (!fitting.colChecker.allowObstructedDropping)
+                {
+                    allowedChecker = fitting.colChecker;
+                }
                 fitting.colChecker.allowObstructedDropping = true;
+            }
+            else if (allowedChecker != null)
+            {
+                // Taken back once the fitting leaves wall range or the hand, or the fix is off.
+                allowedChecker.allowObstructedDropping = false;
+                allowedChecker = null;
             }
         }
 

@@ -315,12 +315,13 @@ namespace ZenraVo.Runtime
         /// <summary>
         /// Keeps the first entry for each (instanceId, prefabIndex) pair, because HashSet.Add
         /// returns false on a repeat. Entries (5, 12), (5, 12), (5, 13) lose only the second.
-        /// Instance id 0 is never treated as a duplicate.
+        /// Instance id 0 is never treated as a duplicate; null entries are left for
+        /// HoldOrRemoveUncreatableItems, which removes them.
         /// </summary>
         private static void RemoveDuplicates(List<SavePrefabData> savedItems)
         {
             var seen = new HashSet<long>();
-            var duplicates = Extract(savedItems, item => item.instanceId != 0 && !seen.Add(Identity(item)));
+            var duplicates = Extract(savedItems, item => item != null && item.instanceId != 0 && !seen.Add(Identity(item)));
             if (duplicates.Count == 0)
             {
                 return;
@@ -341,7 +342,7 @@ namespace ZenraVo.Runtime
         /// </summary>
         private static void TakeOffMissingMissions(List<SavePrefabData> savedItems, int missionCount)
         {
-            var orphans = savedItems.Where(item => item.itemMissionIndex >= missionCount).ToList();
+            var orphans = savedItems.Where(item => item != null && item.itemMissionIndex >= missionCount).ToList();
             if (orphans.Count == 0)
             {
                 return;

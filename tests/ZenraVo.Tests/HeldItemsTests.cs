@@ -139,6 +139,7 @@ namespace ZenraVo.Tests
         [InlineData("red outline forced off")]
         [InlineData("in an inventory")]
         [InlineData("not in range of a wall")]
+        [InlineData("moved out of range of a wall")]
         public void BlockedAttachmentLeavesAlone(string rule)
         {
             GoPointer pointer = Pointer();
@@ -148,6 +149,13 @@ namespace ZenraVo.Tests
             fitting.inRangeOfWall = rule != "not in range of a wall";
             With(ModConfig.FixBlockedAttachment, true, () =>
             {
+                if (rule == "moved out of range of a wall")
+                {
+                    // Allowed by a wall, then back against the shelf away from the wall.
+                    pointer.LateUpdate();
+                    fitting.inRangeOfWall = false;
+                    fitting.transform.position = new Vector3(5, 0, 0);
+                }
                 fitting.colChecker.Update();
                 pointer.LateUpdate();
                 Assert.True(fitting.enableRedOutline);

@@ -45,7 +45,7 @@ namespace ZenraVo.Tests
             Time.timeScale = 1f;
         }
 
-        // Job 1: duplicates, orphans, a bad object and a mission past the saved ones.
+        // Job 1: duplicates, orphans, a null entry, a bad object and a mission past the saved ones.
         [Theory, InlineData(true), InlineData(false)]
         public void FailedLoadsRepairTheSaveLists(bool on)
         {
@@ -53,12 +53,12 @@ namespace ZenraVo.Tests
             var save = new SaveContainer { savedMissions = new int[3] };
             save.savedObjects.Add(new SaveObjectData { sceneIndex = 0 });
             save.savedObjects.Add(new SaveObjectData { sceneIndex = 9 });
-            save.savedPrefabs.AddRange(new[] { Data(5, 12), Data(5, 12), Data(5, 13), Data(7, 3, parent: 99), Data(8, 4) });
-            save.savedPrefabs[4].itemMissionIndex = 3;
+            save.savedPrefabs.AddRange(new[] { Data(5, 12), Data(5, 12), null, Data(5, 13), Data(7, 3, parent: 99), Data(8, 4) });
+            save.savedPrefabs[5].itemMissionIndex = 3;
             With(ModConfig.FixFailedLoads, on, () => manager.LoadNeeds(save));
 
             Assert.Equal(on ? new[] { 0 } : new[] { 0, 9 }, save.savedObjects.Select(saved => saved.sceneIndex));
-            Assert.Equal(on ? new[] { 5, 5, 8 } : new[] { 5, 5, 5, 7, 8 }, save.savedPrefabs.Select(item => item.instanceId));
+            Assert.Equal(on ? new[] { 5, 5, 8 } : new[] { 5, 5, -1, 5, 7, 8 }, save.savedPrefabs.Select(item => item?.instanceId ?? -1));
             Assert.Equal(on ? -1 : 3, save.savedPrefabs.Last().itemMissionIndex);
         }
 
