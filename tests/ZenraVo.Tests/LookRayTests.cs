@@ -212,7 +212,7 @@ namespace ZenraVo.Tests
             body.inStove = true;
             change?.Invoke(pot, body);
 
-            AccessTools.Method(typeof(ItemRigidbody), "FixedUpdate").Invoke(body, null);
+            PluginFixture.Run(body, "FixedUpdate");
 
             Assert.Equal(new Vector3(0f, 0f, 1f), pot.transform.position);
             return potBody.position.x == 0f;
@@ -260,7 +260,7 @@ namespace ZenraVo.Tests
             pointer.DoRaycast();
             Assert.Equal(desk, PointedAt(pointer));
             Input.Press(KeyCode.Mouse0);
-            AccessTools.Method(typeof(GoPointer), "LateUpdate").Invoke(pointer, null);
+            PluginFixture.Run(pointer, "LateUpdate");
             return Clicked(pointer);
         }
 

@@ -64,7 +64,7 @@ namespace ZenraVo.Tests
 
         private void Trigger(string message, ShipItem item)
         {
-            AccessTools.Method(typeof(IslandMarketWarehouseArea), message).Invoke(yard, new object[] { item.GetComponent<Collider>() });
+            PluginFixture.Run(yard, message, item.GetComponent<Collider>());
         }
 
         [Theory]
