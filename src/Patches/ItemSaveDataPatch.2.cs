@@ -11,7 +11,7 @@ namespace ZenraVo.Patches
 {
     /// <summary>
     /// An item whose save step fails in a mod is saved without that mod's data, instead of
-    /// the exception stopping the save (#15).
+    /// the exception stopping the save.
     /// </summary>
     [HarmonyPatch(typeof(SaveablePrefab), "PrepareSaveData")]
     internal static class ItemSaveDataPatch

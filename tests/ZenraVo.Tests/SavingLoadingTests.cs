@@ -45,7 +45,7 @@ namespace ZenraVo.Tests
             Time.timeScale = 1f;
         }
 
-        // Job 1: duplicates, orphans, a null entry, a bad object and a mission past the saved ones.
+        // Duplicates, orphans, a null entry, a bad object and a mission past the saved ones.
         [Theory, InlineData(true), InlineData(false)]
         public void FailedLoadsRepairTheSaveLists(bool on)
         {
@@ -62,7 +62,7 @@ namespace ZenraVo.Tests
             Assert.Equal(on ? -1 : 3, save.savedPrefabs.Last().itemMissionIndex);
         }
 
-        // Job 2: a boat's cache with an entry past the directory and one already loaded.
+        // A boat's cache with an entry past the directory and one already loaded.
         [Theory, InlineData(true), InlineData(false)]
         public void FailedLoadsDropBadCachedItems(bool on)
         {
@@ -85,7 +85,7 @@ namespace ZenraVo.Tests
                 Assert.Contains("Removed when the items of a boat or a house loaded", plugin.Log);
         }
 
-        // Job 3: another mod's load step throws for one item.
+        // Another mod's load step throws for one item.
         [Theory, InlineData(true), InlineData(false)]
         public void FailedLoadsGoOnWhenAnItemFailsToLoad(bool on)
         {
@@ -117,7 +117,7 @@ namespace ZenraVo.Tests
             }
         }
 
-        // Job 4: a load that removed a boat and its item opens the paused dialog; suppressing saving
+        // A load that removed a boat and its item opens the paused dialog; suppressing saving
         // then skips saves with a notice.
         [Fact]
         public void RepairReportOpensTheDialogAndSuppressesSaving()
@@ -152,7 +152,7 @@ namespace ZenraVo.Tests
             }
         }
 
-        // Job 4: with the dialog skipped a notification names the loss; an empty report shows nothing.
+        // With the dialog skipped a notification names the loss; an empty report shows nothing.
         [Fact]
         public void RepairReportWithoutDialogShowsANotificationAndAnEmptyOneNothing()
         {
@@ -176,7 +176,7 @@ namespace ZenraVo.Tests
             Assert.Equal(string.Empty, notice.text);
         }
 
-        // Job 5: a save whose item data throws.
+        // A save whose item data throws.
         [Theory, InlineData(true), InlineData(false)]
         public void FailedSaveDoesNotStopLaterSaves(bool on)
         {
@@ -203,7 +203,7 @@ namespace ZenraVo.Tests
             }
         }
 
-        // Job 5: an item destroyed without unregistering.
+        // An item destroyed without unregistering.
         [Theory, InlineData(true), InlineData(false)]
         public void DestroyedItemLeavesTheSaveList(bool on)
         {
@@ -213,7 +213,7 @@ namespace ZenraVo.Tests
             Assert.Equal(on ? 0 : 1, manager.GetCurrentPrefabs().Count);
         }
 
-        // Job 5: another mod's failing step after the item's data was made.
+        // Another mod's failing step after the item's data was made.
         [Theory, InlineData(true), InlineData(false)]
         public void OtherModsFailingSaveStepStillGivesTheData(bool on)
         {
@@ -237,7 +237,7 @@ namespace ZenraVo.Tests
             }
         }
 
-        // Job 6: a far menu island while a save loads.
+        // A far menu island while a save loads.
         [Theory, InlineData(true), InlineData(false)]
         public void MenuIslandsUnloadWhileASaveLoads(bool on)
         {
@@ -263,7 +263,7 @@ namespace ZenraVo.Tests
             Assert.True(island.startingIsland);
         }
 
-        // Job 7: a long notice shrinks; the game's next one is shown at its own size.
+        // A long notice shrinks; the game's next one is shown at its own size.
         [Fact]
         public void LongNoticesFitTheirBox()
         {
@@ -278,7 +278,7 @@ namespace ZenraVo.Tests
             Assert.Equal("Sold", text.text);
         }
 
-        // Job 8: ports whose market lacks its own price report when the mod data loads.
+        // Ports whose market lacks its own price report when the mod data loads.
         [Theory, InlineData(true), InlineData(false)]
         public void TradeBookMarketsGetTheirOwnReport(bool on)
         {
