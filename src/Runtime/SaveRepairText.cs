@@ -320,14 +320,14 @@ namespace ZenraVo.Runtime
                 return;
             }
 
-            // named holds the number of items whose Name is null. With 5 items of which 3 are
+            // unnamed holds the number of items whose Name is null. With 5 items of which 3 are
             // unnamed and from mod M, the lines are "Removed 3 items from M" and "Removed 2 other
             // items".
-            int named = items.Count(item => item.Name == null);
-            lines.Add(string.Format("Removed {0} from {1}", Count(named, "item"), modsOfUnnamed[0]));
-            if (items.Count > named)
+            int unnamed = items.Count(item => item.Name == null);
+            lines.Add(string.Format("Removed {0} from {1}", Count(unnamed, "item"), modsOfUnnamed[0]));
+            if (items.Count > unnamed)
             {
-                lines.Add("Removed " + Count(items.Count - named, "other item"));
+                lines.Add("Removed " + Count(items.Count - unnamed, "other item"));
             }
         }
 
@@ -364,15 +364,15 @@ namespace ZenraVo.Runtime
             // The boat's objects are those that report.OwnerOf maps to it, split next by whether
             // their origin is known.
             List<RemovedObject> parts = report.Objects.Where(removed => report.OwnerOf(removed) == boat).ToList();
-            // unidentified holds the parts whose Origin is set. Their names are counted, and their
+            // identified holds the parts whose Origin is set. Their names are counted, and their
             // save indexes go at the end of the list's last line.
-            List<RemovedObject> unidentified = parts.Where(part => part.Origin != null).ToList();
-            if (unidentified.Count > 0)
+            List<RemovedObject> identified = parts.Where(part => part.Origin != null).ToList();
+            if (identified.Count > 0)
             {
                 List<string> kinds = CountedLabels(
-                    unidentified.Select(part => part.Origin.Name)).ToList();
+                    identified.Select(part => part.Origin.Name)).ToList();
                 AppendList(text, "Its saved objects:", kinds, 2);
-                text.Append(" (").Append(SaveIndexes(unidentified)).Append(')');
+                text.Append(" (").Append(SaveIndexes(identified)).Append(')');
             }
 
             // Parts with no origin are only counted, hedged with "Probably", and listed by save
