@@ -56,26 +56,26 @@ namespace ZenraVo.Runtime
                     return null;
                 }
 
-                Transform bg = settingsUi.transform.Find("bg");
-                Transform bg2 = settingsUi.transform.Find("bg (1)");
-                Transform text2 = settingsUi.transform.Find("text (1)");
-                Transform buttons = settingsUi.transform.Find("button back");
+                Transform parchment = settingsUi.transform.Find("bg");
+                Transform banner = settingsUi.transform.Find("bg (1)");
+                Transform text = settingsUi.transform.Find("text (1)");
+                Transform button = settingsUi.transform.Find("button back");
                 // Each check covers something read later without a null check: the parchment's
                 // Renderer in ShrinkParchment, the banner's and text's TextMesh in Build, the
                 // StartMenuButton that AddButton swaps out and the child named "text" that becomes
                 // the label.
-                if (bg == null || bg2 == null || text2 == null || buttons == null ||
-                    bg.GetComponent<Renderer>() == null ||
-                    bg2.GetComponentInChildren<TextMesh>(true) == null ||
-                    text2.GetComponent<TextMesh>() == null ||
-                    buttons.GetComponentInChildren<StartMenuButton>(true) == null ||
-                    buttons.Find("text") == null)
+                if (parchment == null || banner == null || text == null || button == null ||
+                    parchment.GetComponent<Renderer>() == null ||
+                    banner.GetComponentInChildren<TextMesh>(true) == null ||
+                    text.GetComponent<TextMesh>() == null ||
+                    button.GetComponentInChildren<StartMenuButton>(true) == null ||
+                    button.Find("text") == null)
                 {
                     return null;
                 }
 
-                return new Templates(settingsUi.transform, bg.gameObject, bg2.gameObject, text2.gameObject,
-                    buttons.gameObject);
+                return new Templates(settingsUi.transform, parchment.gameObject, banner.gameObject, text.gameObject,
+                    button.gameObject);
             }
         }
 
