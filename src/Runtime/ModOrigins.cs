@@ -94,10 +94,10 @@ internal static class ModOrigins
 		{
 			// With no plugin on the stack, nothing is noted. A later add for the same scene index
 			// overwrites the earlier creator.
-			string text = Plugins().CallingMod();
-			if (text != null)
+			string mod = Plugins().CallingMod();
+			if (mod != null)
 			{
-				ObjectCreators[saved.sceneIndex] = text;
+				ObjectCreators[saved.sceneIndex] = mod;
 			}
 		}
 		catch (Exception error)
@@ -184,59 +184,59 @@ internal static class ModOrigins
 	/// </summary>
 	public static string ObjectName(string objectName)
 	{
-		string text = CleanName(objectName);
-		if (text.StartsWith("BOAT ", StringComparison.OrdinalIgnoreCase))
+		string name = CleanName(objectName);
+		if (name.StartsWith("BOAT ", StringComparison.OrdinalIgnoreCase))
 		{
-			text = text.Substring("BOAT ".Length);
+			name = name.Substring("BOAT ".Length);
 		}
-		int bracket = text.LastIndexOf(" (", StringComparison.Ordinal);
+		int bracket = name.LastIndexOf(" (", StringComparison.Ordinal);
 		// Example: "BOAT Dhow (2)(Clone)" becomes "BOAT Dhow (2)", then "Dhow (2)", then "Dhow". A
 		// "BOAT_" prefix is not stripped, because underscores are replaced only at the end.
-		if (bracket > 0 && text.EndsWith(")", StringComparison.Ordinal) && text.Substring(bracket + 2, text.Length - bracket - 3).All(char.IsDigit))
+		if (bracket > 0 && name.EndsWith(")", StringComparison.Ordinal) && name.Substring(bracket + 2, name.Length - bracket - 3).All(char.IsDigit))
 		{
-			text = text.Substring(0, bracket);
+			name = name.Substring(0, bracket);
 		}
-		return text.Replace('_', ' ').Trim();
+		return name.Replace('_', ' ').Trim();
 	}
 
 	private static bool NoteItems(BundleAssets assets, Tally tally)
 	{
-		UnityEngine.GameObject[] array = ((UnityEngine.Object)PrefabsDirectory.instance != (UnityEngine.Object)null) ? PrefabsDirectory.instance.directory : null;
-		if (array == null || vanillaItems == null)
+		UnityEngine.GameObject[] directory = ((UnityEngine.Object)PrefabsDirectory.instance != (UnityEngine.Object)null) ? PrefabsDirectory.instance.directory : null;
+		if (directory == null || vanillaItems == null)
 		{
 			return false;
 		}
-		bool result = false;
-		for (int i = 0; i < array.Length; i++)
+		bool changed = false;
+		for (int i = 0; i < directory.Length; i++)
 		{
-			UnityEngine.GameObject gameObject = array[i];
+			UnityEngine.GameObject prefab = directory[i];
 			// Skips an entry that is the same object the game had at that index. Anything past the
 			// game's length, or any other object there, counts as modded.
-			if ((UnityEngine.Object)gameObject == (UnityEngine.Object)null || (i < vanillaItems.Length && (UnityEngine.Object)vanillaItems[i] == (UnityEngine.Object)gameObject))
+			if ((UnityEngine.Object)prefab == (UnityEngine.Object)null || (i < vanillaItems.Length && (UnityEngine.Object)vanillaItems[i] == (UnityEngine.Object)prefab))
 			{
 				continue;
 			}
 			// The asset name in a mod's bundle comes first. The prefab's script assemblies are the
 			// fallback.
-			string value = assets.ModOf(CleanName(gameObject.name)) ?? Plugins().ComponentMod(gameObject);
+			string mod = assets.ModOf(CleanName(prefab.name)) ?? Plugins().ComponentMod(prefab);
 			tally.Items++;
-			if (value != null)
+			if (mod != null)
 			{
 				tally.KnownItems++;
 			}
 			// Only a found mod is noted. An item with no match keeps any note it had.
-			if (value != null && (!ItemMods.TryGetValue(i, out var known) || !(known == value)))
+			if (mod != null && (!ItemMods.TryGetValue(i, out var known) || !(known == mod)))
 			{
-				ItemMods[i] = value;
-				result = true;
+				ItemMods[i] = mod;
+				changed = true;
 			}
 		}
-		return result;
+		return changed;
 	}
 
 	private static bool NoteObjects(BundleAssets assets, Tally tally)
 	{
-		bool result = false;
+		bool changed = false;
 		foreach (SaveableObject currentObject in SaveLoadManager.instance.GetCurrentObjects())
 		{
 			if ((UnityEngine.Object)currentObject == (UnityEngine.Object)null)
@@ -245,24 +245,24 @@ internal static class ModOrigins
 			}
 			tally.Objects++;
 			// A creator seen this session wins over the bundle its scene came from.
-			if (!ObjectCreators.TryGetValue(currentObject.sceneIndex, out var value))
+			if (!ObjectCreators.TryGetValue(currentObject.sceneIndex, out var mod))
 			{
-				value = assets.SceneMod(((UnityEngine.Component)currentObject).gameObject.scene.path);
+				mod = assets.SceneMod(((UnityEngine.Component)currentObject).gameObject.scene.path);
 			}
-			if (value != null)
+			if (mod != null)
 			{
 				tally.KnownObjects++;
-				SavedObjectOrigin savedObjectOrigin = new SavedObjectOrigin(IsBoat(currentObject), ObjectName(currentObject.name), value, OwnerBoat(currentObject));
+				SavedObjectOrigin origin = new SavedObjectOrigin(IsBoat(currentObject), ObjectName(currentObject.name), mod, OwnerBoat(currentObject));
 				// Replaced when new or different, unless the only change is that the new note lost
 				// the boat.
-				if (!Objects.TryGetValue(currentObject.sceneIndex, out var known) || (!known.Equals(savedObjectOrigin) && !KeepsOwner(known, savedObjectOrigin)))
+				if (!Objects.TryGetValue(currentObject.sceneIndex, out var known) || (!known.Equals(origin) && !KeepsOwner(known, origin)))
 				{
-					Objects[currentObject.sceneIndex] = savedObjectOrigin;
-					result = true;
+					Objects[currentObject.sceneIndex] = origin;
+					changed = true;
 				}
 			}
 		}
-		return result;
+		return changed;
 	}
 
 	/// <summary>
@@ -349,11 +349,11 @@ internal static class ModOrigins
 			{
 				return;
 			}
-			string[] array = File.ReadAllLines(FilePath);
-			foreach (string text in array)
+			string[] lines = File.ReadAllLines(FilePath);
+			foreach (string line in lines)
 			{
 				// Header lines starting with # have no tabs, so ReadLine skips them.
-				ReadLine(text.Split('\t'));
+				ReadLine(line.Split('\t'));
 			}
 		}
 		catch (Exception error)
@@ -366,17 +366,17 @@ internal static class ModOrigins
 	{
 		// Every line needs a kind, a numeric index and a value. Lines that are short or malformed
 		// are skipped.
-		if (fields.Length < 3 || !int.TryParse(fields[1], out var result))
+		if (fields.Length < 3 || !int.TryParse(fields[1], out var index))
 		{
 			return;
 		}
 		if (fields[0] == ItemKind)
 		{
-			ItemMods[result] = fields[2];
+			ItemMods[index] = fields[2];
 		}
 		else if (fields[0] == ObjectKind && fields.Length >= 6 && int.TryParse(fields[5], out var ownerBoat))
 		{
-			Objects[result] = new SavedObjectOrigin(fields[2] == BoatType, fields[3], fields[4], ownerBoat);
+			Objects[index] = new SavedObjectOrigin(fields[2] == BoatType, fields[3], fields[4], ownerBoat);
 		}
 	}
 
@@ -387,24 +387,24 @@ internal static class ModOrigins
 		stringBuilder.AppendLine("# item <prefab index> <mod>");
 		stringBuilder.AppendLine("# object <save index> <boat or other> <name> <mod> <save index of its boat, or 0>");
 		// Sorted by key, so the same notes always write the same file.
-		foreach (KeyValuePair<int, SavedObjectOrigin> item in Objects.OrderBy((KeyValuePair<int, SavedObjectOrigin> entry) => entry.Key).ToList())
+		foreach (KeyValuePair<int, SavedObjectOrigin> objectNote in Objects.OrderBy((KeyValuePair<int, SavedObjectOrigin> entry) => entry.Key).ToList())
 		{
-			stringBuilder.AppendFormat("{0}\t{1}\t{2}\t{3}\t{4}\t{5}", ObjectKind, item.Key, item.Value.IsBoat ? BoatType : OtherType, Field(item.Value.Name), Field(item.Value.Mod), item.Value.OwnerBoat).AppendLine();
+			stringBuilder.AppendFormat("{0}\t{1}\t{2}\t{3}\t{4}\t{5}", ObjectKind, objectNote.Key, objectNote.Value.IsBoat ? BoatType : OtherType, Field(objectNote.Value.Name), Field(objectNote.Value.Mod), objectNote.Value.OwnerBoat).AppendLine();
 		}
-		foreach (KeyValuePair<int, string> item2 in ItemMods.OrderBy((KeyValuePair<int, string> entry) => entry.Key).ToList())
+		foreach (KeyValuePair<int, string> itemNote in ItemMods.OrderBy((KeyValuePair<int, string> entry) => entry.Key).ToList())
 		{
-			stringBuilder.AppendFormat("{0}\t{1}\t{2}", ItemKind, item2.Key, Field(item2.Value)).AppendLine();
+			stringBuilder.AppendFormat("{0}\t{1}\t{2}", ItemKind, itemNote.Key, Field(itemNote.Value)).AppendLine();
 		}
 		// Writes to a .tmp file first, so a failed write leaves the previous file in place. The
 		// old file is deleted before the move because File.Move does not overwrite.
 		Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
-		string text = FilePath + ".tmp";
-		File.WriteAllText(text, stringBuilder.ToString());
+		string tempPath = FilePath + ".tmp";
+		File.WriteAllText(tempPath, stringBuilder.ToString());
 		if (File.Exists(FilePath))
 		{
 			File.Delete(FilePath);
 		}
-		File.Move(text, FilePath);
+		File.Move(tempPath, FilePath);
 	}
 
 	private static string Field(string value)
