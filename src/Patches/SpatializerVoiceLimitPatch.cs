@@ -23,12 +23,12 @@ namespace ZenraVo.Patches
 
         static bool Prepare()
         {
-            bool find = Setup() != null;
-            if (!find)
+            bool found = Setup() != null;
+            if (!found)
             {
                 Plugin.Log.LogWarning("Could not find the game's spatializer setup - the game may have updated. Footsteps and other sounds may still come from one side after loading a save.");
             }
-            return find;
+            return found;
         }
 
         /// <summary>

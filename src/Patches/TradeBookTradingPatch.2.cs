@@ -24,14 +24,14 @@ namespace ZenraVo.Patches
         static bool Prepare()
         {
             // The knownPrices and ports checks cover the members RepairOwnReports reads directly.
-            var find = AccessTools.Method(typeof(SaveLoadManager), ModDataMethod) != null &&
-                       AccessTools.Field(typeof(IslandMarket), "knownPrices") != null &&
-                       AccessTools.Field(typeof(Port), "ports") != null;
-            if (!find)
+            var found = AccessTools.Method(typeof(SaveLoadManager), ModDataMethod) != null &&
+                        AccessTools.Field(typeof(IslandMarket), "knownPrices") != null &&
+                        AccessTools.Field(typeof(Port), "ports") != null;
+            if (!found)
             {
                 Plugin.Log.LogWarning("Could not find the market price reports - the game may have updated. Buying and selling through the trade book may still only change the price at some ports.");
             }
-            return find;
+            return found;
         }
 
         /// <summary>
