@@ -8,7 +8,6 @@
 using HarmonyLib;
 using ZenraVo.Configuration;
 using ZenraVo.Runtime;
-using UnityEngine;
 
 namespace ZenraVo.Patches
 {
@@ -62,7 +61,7 @@ namespace ZenraVo.Patches
             {
                 // Null ports, ports without an IslandMarket and markets with no price array are
                 // passed over.
-                IslandMarket market = harbour != null ? ((Component)harbour).GetComponent<IslandMarket>() : null;
+                IslandMarket market = harbour != null ? harbour.GetComponent<IslandMarket>() : null;
                 if (market == null || market.knownPrices == null)
                 {
                     continue;

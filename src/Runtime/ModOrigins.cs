@@ -86,7 +86,7 @@ internal static class ModOrigins
 	/// </summary>
 	public static void OnObjectAdded(SaveableObject saved)
 	{
-		if (broken || (UnityEngine.Object)saved == (UnityEngine.Object)null)
+		if (broken || saved == null)
 		{
 			return;
 		}
@@ -164,7 +164,7 @@ internal static class ModOrigins
 			{
 				Write();
 			}
-			Plugin.Log.LogInfo((object)$"Found the mod of {tally.KnownItems} of {tally.Items} modded item(s); {tally.KnownObjects} of {tally.Objects} saved object(s) came from a mod; kept in {SaveRepairText.HideUserName(FilePath)}.");
+			Plugin.Log.LogInfo($"Found the mod of {tally.KnownItems} of {tally.Items} modded item(s); {tally.KnownObjects} of {tally.Objects} saved object(s) came from a mod; kept in {SaveRepairText.HideUserName(FilePath)}.");
 		}
 		catch (Exception error)
 		{
@@ -175,7 +175,7 @@ internal static class ModOrigins
 	/// <summary>Whether <paramref name="saved" /> is a boat, that is has a boat customization of its own.</summary>
 	public static bool IsBoat(SaveableObject saved)
 	{
-		return ((UnityEngine.Component)saved).GetComponent<SaveableBoatCustomization>() != null;
+		return saved.GetComponent<SaveableBoatCustomization>() != null;
 	}
 
 	/// <summary>
@@ -201,7 +201,7 @@ internal static class ModOrigins
 
 	private static bool NoteItems(BundleAssets assets, Tally tally)
 	{
-		UnityEngine.GameObject[] directory = ((UnityEngine.Object)PrefabsDirectory.instance != (UnityEngine.Object)null) ? PrefabsDirectory.instance.directory : null;
+		UnityEngine.GameObject[] directory = (PrefabsDirectory.instance != null) ? PrefabsDirectory.instance.directory : null;
 		if (directory == null || vanillaItems == null)
 		{
 			return false;
@@ -212,7 +212,7 @@ internal static class ModOrigins
 			UnityEngine.GameObject prefab = directory[i];
 			// Skips an entry that is the same object the game had at that index. Anything past the
 			// game's length, or any other object there, counts as modded.
-			if ((UnityEngine.Object)prefab == (UnityEngine.Object)null || (i < vanillaItems.Length && (UnityEngine.Object)vanillaItems[i] == (UnityEngine.Object)prefab))
+			if (prefab == null || (i < vanillaItems.Length && vanillaItems[i] == prefab))
 			{
 				continue;
 			}
@@ -239,7 +239,7 @@ internal static class ModOrigins
 		bool changed = false;
 		foreach (SaveableObject currentObject in SaveLoadManager.instance.GetCurrentObjects())
 		{
-			if ((UnityEngine.Object)currentObject == (UnityEngine.Object)null)
+			if (currentObject == null)
 			{
 				continue;
 			}
@@ -247,7 +247,7 @@ internal static class ModOrigins
 			// A creator seen this session wins over the bundle its scene came from.
 			if (!ObjectCreators.TryGetValue(currentObject.sceneIndex, out var mod))
 			{
-				mod = assets.SceneMod(((UnityEngine.Component)currentObject).gameObject.scene.path);
+				mod = assets.SceneMod(currentObject.gameObject.scene.path);
 			}
 			if (mod != null)
 			{
@@ -287,12 +287,12 @@ internal static class ModOrigins
 		// The rope or anchor link comes first, then the nearest saved object at or above the
 		// parent. Either one counts only if it is a boat.
 		SaveableObject owner = LinkedBoat(saved);
-		if ((UnityEngine.Object)owner == (UnityEngine.Object)null)
+		if (owner == null)
 		{
-			UnityEngine.Transform parent = ((UnityEngine.Component)saved).transform.parent;
-			owner = ((parent != null) ? ((UnityEngine.Component)parent).GetComponentInParent<SaveableObject>() : null);
+			UnityEngine.Transform parent = saved.transform.parent;
+			owner = ((parent != null) ? parent.GetComponentInParent<SaveableObject>() : null);
 		}
-		if (!(owner != (UnityEngine.Object)null) || !IsBoat(owner))
+		if (!(owner != null) || !IsBoat(owner))
 		{
 			return 0;
 		}
@@ -304,15 +304,15 @@ internal static class ModOrigins
 	/// </summary>
 	private static SaveableObject LinkedBoat(SaveableObject saved)
 	{
-		PickupableBoatMooringRope rope = ((UnityEngine.Component)saved).GetComponent<PickupableBoatMooringRope>();
+		PickupableBoatMooringRope rope = saved.GetComponent<PickupableBoatMooringRope>();
 		// A rope's boat is the saved object at or above the rope's boat rigidbody.
 		UnityEngine.Rigidbody boatBody = ((rope != null) ? rope.GetBoatRigidbody() : null);
-		if ((UnityEngine.Object)boatBody != (UnityEngine.Object)null)
+		if (boatBody != null)
 		{
-			return ((UnityEngine.Component)boatBody).GetComponentInParent<SaveableObject>();
+			return boatBody.GetComponentInParent<SaveableObject>();
 		}
-		Anchor anchor = ((UnityEngine.Component)saved).GetComponent<Anchor>();
-		if (!((UnityEngine.Object)anchor != (UnityEngine.Object)null) || !(AnchorBoat != null))
+		Anchor anchor = saved.GetComponent<Anchor>();
+		if (!(anchor != null) || !(AnchorBoat != null))
 		{
 			return null;
 		}
@@ -416,7 +416,7 @@ internal static class ModOrigins
 	private static void Break(Exception error)
 	{
 		broken = true;
-		Plugin.Log.LogError((object)("Could not keep track of which mods items and saved objects came from: " + error));
+		Plugin.Log.LogError("Could not keep track of which mods items and saved objects came from: " + error);
 	}
 
 	private sealed class Tally
@@ -460,7 +460,7 @@ internal static class ModOrigins
 					continue;
 				}
 				string name = info.Metadata.Name;
-				if ((UnityEngine.Object)info.Instance != (UnityEngine.Object)null)
+				if (info.Instance != null)
 				{
 					Assembly assembly = info.Instance.GetType().Assembly;
 					// When plugins share an assembly, the first one wins.
@@ -501,7 +501,7 @@ internal static class ModOrigins
 			// Includes inactive children, so scripts on disabled parts count too.
 			foreach (MonoBehaviour behaviour in prefab.GetComponentsInChildren<MonoBehaviour>(true))
 			{
-				if ((UnityEngine.Object)behaviour == (UnityEngine.Object)null || !byAssembly.TryGetValue(behaviour.GetType().Assembly, out var mod))
+				if (behaviour == null || !byAssembly.TryGetValue(behaviour.GetType().Assembly, out var mod))
 				{
 					continue;
 				}
@@ -613,7 +613,7 @@ internal static class ModOrigins
 			foreach (AssetBundle bundle in AssetBundle.GetAllLoadedAssetBundles())
 			{
 				// Bundles whose mod cannot be told are skipped entirely.
-				string mod = ((UnityEngine.Object)bundle != (UnityEngine.Object)null) ? plugins.FolderModOf(bundle.name) : null;
+				string mod = (bundle != null) ? plugins.FolderModOf(bundle.name) : null;
 				if (mod == null)
 				{
 					continue;

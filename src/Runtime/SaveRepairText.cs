@@ -335,7 +335,7 @@ namespace ZenraVo.Runtime
         {
             // An object with no origin adds a null mod, which stops FromOneMod from naming any
             // mod.
-            IEnumerable<string> mods = objects.Select(removed => removed.Origin == null ? (string)null : removed.Origin.Mod);
+            IEnumerable<string> mods = objects.Select(removed => removed.Origin == null ? null : removed.Origin.Mod);
             return "Removed " + Count(objects.Count, "saved object") + FromOneMod(mods);
         }
 
