@@ -4,7 +4,6 @@
  * loading ends, so each load needs a fresh save. The island's private fields are reached through
  * Harmony field refs.
  */
-using System;
 using BepInEx;
 using HarmonyLib;
 using ZenraVo.Configuration;
@@ -82,9 +81,7 @@ internal static class MenuIslands
 		System.Reflection.FieldInfo fieldInfo = AccessTools.Field(typeof(IslandHorizon), name);
 		if (fieldInfo != null)
 		{
-			Type fieldType = fieldInfo.FieldType;
-			Type typeFromHandle = typeof(T);
-			if (fieldType == typeFromHandle)
+			if (fieldInfo.FieldType == typeof(T))
 			{
 				return AccessTools.FieldRefAccess<IslandHorizon, T>(fieldInfo);
 			}

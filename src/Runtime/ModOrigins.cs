@@ -349,8 +349,7 @@ internal static class ModOrigins
 			{
 				return;
 			}
-			string[] lines = File.ReadAllLines(FilePath);
-			foreach (string line in lines)
+			foreach (string line in File.ReadAllLines(FilePath))
 			{
 				// Header lines starting with # have no tabs, so ReadLine skips them.
 				ReadLine(line.Split('\t'));
