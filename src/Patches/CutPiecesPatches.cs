@@ -25,7 +25,7 @@ namespace ZenraVo.Patches
         /// Passed with the setting to every FixGuard call in this class, so these calls name the
         /// knife.
         /// </summary>
-        private const string WrapKnifeCut = "the knife";
+        private const string KnifePart = "the knife";
 
         private static bool Prepare()
         {
@@ -53,12 +53,12 @@ namespace ZenraVo.Patches
             {
                 // held is checked first, so GetPointedAtItem is called only on a held knife, and
                 // only with the setting on.
-                bool fix = __instance.held != null && FixGuard.IsOn(ModConfig.FixPiecePlacement, WrapKnifeCut);
+                bool fix = __instance.held != null && FixGuard.IsOn(ModConfig.FixPiecePlacement, KnifePart);
                 Pieces.BeforeCut(__instance, fix ? __instance.held.GetPointedAtItem() : null);
             }
             catch (Exception failure)
             {
-                FixGuard.Stop(ModConfig.FixPiecePlacement, WrapKnifeCut, failure);
+                FixGuard.Stop(ModConfig.FixPiecePlacement, KnifePart, failure);
             }
         }
 
@@ -85,7 +85,7 @@ namespace ZenraVo.Patches
             {
                 // As a finalizer this also runs when OnAltActivate threw, and the setting is read
                 // again here to choose between placing and leaving the pieces.
-                if (FixGuard.IsOn(ModConfig.FixPiecePlacement, WrapKnifeCut))
+                if (FixGuard.IsOn(ModConfig.FixPiecePlacement, KnifePart))
                 {
                     Pieces.AfterCut();
                 }
@@ -96,7 +96,7 @@ namespace ZenraVo.Patches
             }
             catch (Exception failure)
             {
-                FixGuard.Stop(ModConfig.FixPiecePlacement, WrapKnifeCut, failure);
+                FixGuard.Stop(ModConfig.FixPiecePlacement, KnifePart, failure);
             }
             // Returning the exception passes it on; returning null would swallow it.
             return __exception;
@@ -114,7 +114,7 @@ namespace ZenraVo.Patches
             }
             catch (Exception failure)
             {
-                FixGuard.Stop(ModConfig.FixPiecePlacement, WrapKnifeCut, failure);
+                FixGuard.Stop(ModConfig.FixPiecePlacement, KnifePart, failure);
             }
         }
 

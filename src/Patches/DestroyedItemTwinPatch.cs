@@ -32,18 +32,18 @@ namespace ZenraVo.Patches
             var code = new List<CodeInstruction>(instructions);
             // In an instance method, Ldarg_0 loads the item, which becomes DeactivateTwin's only
             // argument.
-            var handwashingEnd = new CodeInstruction(OpCodes.Ldarg_0);
+            var loadItem = new CodeInstruction(OpCodes.Ldarg_0);
             if (code.Count > 0)
             {
                 // Branches that jumped to the method's first instruction now land on the inserted
                 // load. This keeps the call on every path into the start of the method, not just
                 // the fall-through entry.
-                handwashingEnd.MoveLabelsFrom(code[0]);
+                loadItem.MoveLabelsFrom(code[0]);
             }
 
             code.InsertRange(0, new[]
             {
-                handwashingEnd,
+                loadItem,
                 new CodeInstruction(OpCodes.Call,
                     AccessTools.Method(typeof(DestroyedItemTwinPatch), nameof(DeactivateTwin))),
             });

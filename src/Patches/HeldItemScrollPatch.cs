@@ -50,9 +50,9 @@ namespace ZenraVo.Patches
             // This ldarg.0, which pushes the GoPointer, goes before the call and takes over the
             // call's labels and exception block markers. That way, jumps to this point and block
             // boundaries still land before the pushed argument, not between it and the call.
-            var duplicateContext = new CodeInstruction(OpCodes.Ldarg_0);
-            duplicateContext.labels.AddRange(code[index].labels);
-            duplicateContext.blocks.AddRange(code[index].blocks);
+            var loadPointer = new CodeInstruction(OpCodes.Ldarg_0);
+            loadPointer.labels.AddRange(code[index].labels);
+            loadPointer.blocks.AddRange(code[index].blocks);
 
             code[index].labels.Clear();
             code[index].blocks.Clear();
@@ -61,7 +61,7 @@ namespace ZenraVo.Patches
             code[index].opcode = OpCodes.Call;
             code[index].operand = replacement;
 
-            code.Insert(index, duplicateContext);
+            code.Insert(index, loadPointer);
             return code;
         }
     }

@@ -92,11 +92,11 @@ namespace ZenraVo.Patches
         {
             try
             {
-                ShipItem big = heldItem.GetComponent<ShipItem>();
-                // && binds tighter than ||, so this reads (big != null && !big.big) || setting
+                ShipItem shipItem = heldItem.GetComponent<ShipItem>();
+                // && binds tighter than ||, so this reads (shipItem != null && !shipItem.big) || setting
                 // off. A small ShipItem, or the setting being off, lets the game's method run. A
                 // big item, or one with no ShipItem, falls through to the refusal.
-                if (big != null && !big.big || !FixGuard.IsOn(ModConfig.FixDroppingInMenus, Part))
+                if (shipItem != null && !shipItem.big || !FixGuard.IsOn(ModConfig.FixDroppingInMenus, Part))
                 {
                     return true;
                 }

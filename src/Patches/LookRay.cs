@@ -75,7 +75,7 @@ namespace ZenraVo.Patches
         // Leaves the code as it is when that call is missing.
         private static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> instructions)
         {
-            var mine = AccessTools.Method(typeof(LookRayPatch), nameof(Raycast));
+            var replacement = AccessTools.Method(typeof(LookRayPatch), nameof(Raycast));
             var code = new List<CodeInstruction>(instructions);
 
             // Only the first call to that exact overload is replaced.
@@ -84,7 +84,7 @@ namespace ZenraVo.Patches
             {
                 // Changing only the operand is enough because Raycast has the same parameters and
                 // return type as the static method it replaces, so the stack stays the same.
-                code[call].operand = mine;
+                code[call].operand = replacement;
                 return code;
             }
 
@@ -177,9 +177,9 @@ namespace ZenraVo.Patches
                 // Failing that, the point lies at currentLookDistance along the normalized
                 // direction. For example, origin (0,1,0), direction (0,0,2) and distance 1.2 give
                 // (0,1,1.2).
-                if (collider != null && MovingBoatLook.Raycast(collider, ___raycastRay, MaxLookDistance, out RaycastHit overhead))
+                if (collider != null && MovingBoatLook.Raycast(collider, ___raycastRay, MaxLookDistance, out RaycastHit bodyHit))
                 {
-                    end = overhead.point;
+                    end = bodyHit.point;
                 }
                 else if (___currentLookDistance > 0f)
                 {

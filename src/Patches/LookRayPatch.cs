@@ -108,10 +108,10 @@ namespace ZenraVo.Patches
 
             try
             {
-                var pickedUp = BoatWalls.ItemFrom(hit.collider);
+                var item = BoatWalls.ItemFrom(hit.collider);
                 // Only hits on items are checked. A ray that ended on anything else has no item
                 // for a wall to shield.
-                if (pickedUp != null && BoatWalls.FindWall(ray.origin, hit.point, pickedUp, out var wall))
+                if (item != null && BoatWalls.FindWall(ray.origin, hit.point, item, out var wall))
                     hit = wall;
             }
             catch (Exception e)

@@ -132,12 +132,12 @@ namespace ZenraVo.Patches
             if (item == null || item != aimedItem || item.held == null || item.currentActualBoat != aimedBoat ||
                 item.currentWalkCol == null || !Configuration.FixGuard.IsOn(Configuration.ModConfig.FixPreviewMismatch)) return;
 
-            Transform boat = item.currentWalkCol;
+            Transform walking = item.currentWalkCol;
             // Applies the boat-local pose to the walking copy: an aim recorded 1 unit ahead of the
             // boat's origin lands 1 unit ahead of the walking copy's origin, turned the same way
             // relative to it.
             __instance.transform.SetPositionAndRotation(
-                boat.TransformPoint(aimedPosition), boat.rotation * aimedRotation);
+                walking.TransformPoint(aimedPosition), walking.rotation * aimedRotation);
         }
 
         private static void ShowAttachedPreview(GoPointer pointer, ShipItem held)

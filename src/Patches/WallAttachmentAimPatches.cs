@@ -188,7 +188,7 @@ namespace ZenraVo.Patches
 
         // Draws the targeter's preview at the item's attach point, mapped from the walk
         // collider's space onto the boat for an item aboard. Returns whether it was drawn.
-        private static bool ShowPreview(GoPointer pointer, ShipItem item, bool aimed)
+        private static bool ShowPreview(GoPointer pointer, ShipItem item, bool aboard)
         {
             GoPointerTargeter targeter = pointer.GetTargeter();
             GameObject preview = targeter != null ? Preview(targeter) : null;
@@ -200,7 +200,7 @@ namespace ZenraVo.Patches
             }
             Vector3 position = item.GetAttachPos();
             Quaternion rotation = item.GetAttachRot();
-            if (aimed)
+            if (aboard)
             {
                 // An attach point no nearer the walk collider than the boat is not drawn.
                 Transform boat = item.currentActualBoat;

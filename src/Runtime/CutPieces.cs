@@ -165,28 +165,28 @@ internal sealed class CutPieces
         var columns = Stack(widths, rows, frame.Width);
 
         var slots = new List<Slot>();
-        for (int length0 = 0; length0 < columns.Count; length0++)
+        for (int column = 0; column < columns.Count; column++)
         {
             // Columns are centered on the frame origin, one depth plus PileGap apart: three
             // columns of depth 0.3 sit at -0.301, 0 and 0.301.
-            float along = (length0 - (columns.Count - 1) * 0.5f) * (length + PileGap);
+            float along = (column - (columns.Count - 1) * 0.5f) * (length + PileGap);
             List<float> below = null;
             int layer = 0;
-            for (int wanted = 0; wanted < columns[length0].Count;)
+            for (int wanted = 0; wanted < columns[column].Count;)
             {
                 // The bottom layer takes as many pieces as fit the width. Each layer above takes
                 // one fewer than the layer below, never fewer than one and never more than remain,
                 // giving rows such as 4, 3, 2, 1, 1.
                 int size = below == null
-                    ? RowSize(widths, columns[length0], wanted, frame.Width)
-                    : Mathf.Min(Mathf.Max(1, below.Count - 1), columns[length0].Count - wanted);
-                float[] rowWidths = RowWidths(widths, columns[length0], wanted, size);
+                    ? RowSize(widths, columns[column], wanted, frame.Width)
+                    : Mathf.Min(Mathf.Max(1, below.Count - 1), columns[column].Count - wanted);
+                float[] rowWidths = RowWidths(widths, columns[column], wanted, size);
                 // Bottom rows are packed side by side about the center; upper rows sit in the
                 // hollows between the pieces beneath.
                 var centers = below == null ? SideBySide(rowWidths) : Between(below, rowWidths);
 
                 for (int piece = 0; piece < size; piece++)
-                    slots.Add(new Slot(columns[length0][wanted + piece], along, centers[piece], layer));
+                    slots.Add(new Slot(columns[column][wanted + piece], along, centers[piece], layer));
 
                 below = centers;
                 wanted += size;
@@ -387,9 +387,9 @@ internal sealed class CutPieces
 
     private static bool TryGetShapeBox(Transform transform, out Box box)
     {
-        // midpoint collects the smallest corner coordinates and highest the largest, in the item's
+        // lowest collects the smallest corner coordinates and highest the largest, in the item's
         // local space, over the meshes of all enabled renderers.
-        var midpoint = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
+        var lowest = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
         var highest = new Vector3(float.MinValue, float.MinValue, float.MinValue);
         bool found = false;
         foreach (var mesh in transform.GetComponentsInChildren<MeshFilter>())
@@ -405,7 +405,7 @@ internal sealed class CutPieces
                 // Corners are brought into the item's local space, so child meshes with their own
                 // transforms add up to one box.
                 var point = transform.InverseTransformPoint(mesh.transform.TransformPoint(local));
-                midpoint = Vector3.Min(midpoint, point);
+                lowest = Vector3.Min(lowest, point);
                 highest = Vector3.Max(highest, point);
                 found = true;
             }
@@ -413,9 +413,9 @@ internal sealed class CutPieces
         if (!found) { box = default; return false; }
 
         // lossyScale turns the local size into world size, and Abs undoes mirrored scales.
-        var scaled = Vector3.Scale(highest - midpoint, transform.lossyScale);
+        var scaled = Vector3.Scale(highest - lowest, transform.lossyScale);
         var size = new Vector3(Mathf.Abs(scaled.x), Mathf.Abs(scaled.y), Mathf.Abs(scaled.z));
-        box = new Box((midpoint + highest) * 0.5f, size);
+        box = new Box((lowest + highest) * 0.5f, size);
         return true;
     }
 

@@ -52,35 +52,35 @@ namespace ZenraVo.Runtime
                 return;
             }
 
-            var behind = FindItemBehind(ray, out var item);
-            if (behind == null)
+            var item = FindItemBehind(ray, out var itemHit);
+            if (item == null)
             {
                 return;
             }
 
             if (BoatWalls.IsSupported && ModConfig.FixReachingThroughWalls.Value &&
-                BoatWalls.FindWall(ray.origin, item.point, behind, out _))
+                BoatWalls.FindWall(ray.origin, itemHit.point, item, out _))
             {
                 return;
             }
 
             if (pointedAtButton == null)
             {
-                pointedAtButton = behind;
-                currentLookDistance = item.distance;
-                behind.Look(pointer);
+                pointedAtButton = item;
+                currentLookDistance = itemHit.distance;
+                item.Look(pointer);
             }
             else if (!HasOwnClick(furniture))
             {
                 // Outline the item instead of the furniture, and remember it for the click.
-                behind.Look(pointer);
+                item.Look(pointer);
                 if (!furniture.IsCliked())
                 {
                     furniture.ForceUnlook();
                 }
 
                 outliningPointer = pointer;
-                outlinedItem = behind;
+                outlinedItem = item;
                 outlinedFurniture = furniture;
             }
         }
