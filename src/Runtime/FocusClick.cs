@@ -59,7 +59,7 @@ namespace ZenraVo.Runtime
             refreshedFrame = -1;
             for (var button = 0; button < MouseButtonCount; button++)
             {
-                if (Input.GetKey((KeyCode)(KeyCode.Mouse0 + button))) Swallow(button);
+                if (Input.GetKey(KeyCode.Mouse0 + button)) Swallow(button);
             }
         }
 
@@ -86,17 +86,17 @@ namespace ZenraVo.Runtime
         public static bool GetMouseButtonDown(int button)
         {
             // Mouse reads are masked in the same way as bound keys.
-            return Input.GetMouseButtonDown(button) && !IsSwallowed((KeyCode)(KeyCode.Mouse0 + button));
+            return Input.GetMouseButtonDown(button) && !IsSwallowed(KeyCode.Mouse0 + button);
         }
 
         public static bool GetMouseButton(int button)
         {
-            return Input.GetMouseButton(button) && !IsSwallowed((KeyCode)(KeyCode.Mouse0 + button));
+            return Input.GetMouseButton(button) && !IsSwallowed(KeyCode.Mouse0 + button);
         }
 
         public static bool GetMouseButtonUp(int button)
         {
-            return Input.GetMouseButtonUp(button) && !IsSwallowed((KeyCode)(KeyCode.Mouse0 + button));
+            return Input.GetMouseButtonUp(button) && !IsSwallowed(KeyCode.Mouse0 + button);
         }
 
         // Reads the input's primary, secondary and controller keys, the
@@ -142,7 +142,7 @@ namespace ZenraVo.Runtime
             // while the window is still open.
             for (var button = 0; button < MouseButtonCount; button++)
             {
-                var key = (KeyCode)(KeyCode.Mouse0 + button);
+                var key = KeyCode.Mouse0 + button;
                 if (Swallowed[button])
                 {
                     // Forget a held click once the player lets it go.

@@ -47,7 +47,7 @@ namespace ZenraVo.Runtime
             }
 
             var furniture = NailedOwner(hit.collider);
-            if (furniture == null || (pointedAtButton != null && pointedAtButton != (GoPointerButton)furniture))
+            if (furniture == null || (pointedAtButton != null && pointedAtButton != furniture))
             {
                 return;
             }
@@ -92,7 +92,7 @@ namespace ZenraVo.Runtime
         public static void BeforeClicks(GoPointer pointer, PickupableItem heldItem, ref GoPointerButton pointedAtButton)
         {
             if (outliningPointer != pointer || heldItem != null || outlinedItem == null ||
-                pointedAtButton != (GoPointerButton)outlinedFurniture || outlinedItem.held != null ||
+                pointedAtButton != outlinedFurniture || outlinedItem.held != null ||
                 !pointer.MainButtonDown())
             {
                 return;

@@ -8,7 +8,6 @@
  */
 using System;
 using System.Runtime.CompilerServices;
-using BepInEx.Configuration;
 using ZenraVo.Configuration;
 using ZenraVo.Runtime;
 using UnityEngine;
@@ -37,7 +36,7 @@ internal static class LookRay
 		bool fromDrawnMeshes = radius <= 0f && AimingPlacement.ChecksDrawnHits(ray);
 		// Nothing to skip, no radius and no drawn check: the plain nearest raycast already gives
 		// the answer.
-		if ((UnityEngine.Object)skippedItem == (UnityEngine.Object)null && radius <= 0f && !fromDrawnMeshes)
+		if (skippedItem == null && radius <= 0f && !fromDrawnMeshes)
 		{
 			return Physics.Raycast(ray, out hit, maxDistance, layerMask);
 		}
@@ -53,13 +52,13 @@ internal static class LookRay
 		catch (Exception error)
 		{
 			// Stops whichever fixes were active for this call; both can be stopped by one failure.
-			if ((UnityEngine.Object)skippedItem != (UnityEngine.Object)null)
+			if (skippedItem != null)
 			{
-				FixGuard.Stop((ConfigEntryBase)ModConfig.FixPlacementJitter, error);
+				FixGuard.Stop(ModConfig.FixPlacementJitter, error);
 			}
 			if (radius > 0f || fromDrawnMeshes)
 			{
-				FixGuard.Stop((ConfigEntryBase)ModConfig.FixAimingOnMovingBoats, error);
+				FixGuard.Stop(ModConfig.FixAimingOnMovingBoats, error);
 			}
 			return Physics.Raycast(ray, out hit, maxDistance, layerMask);
 		}
@@ -84,7 +83,7 @@ internal static class LookRay
 		}
 		catch (Exception error)
 		{
-			FixGuard.Stop((ConfigEntryBase)ModConfig.FixAimingOnMovingBoats, error);
+			FixGuard.Stop(ModConfig.FixAimingOnMovingBoats, error);
 			return Physics.RaycastNonAlloc(ray, results, maxDistance, layerMask);
 		}
 	}
@@ -162,7 +161,7 @@ internal static class LookRay
 		{
 			// A hit is skipped when its collider is the carried item or under it. Among the rest,
 			// the smallest distance wins, and on a tie the earlier hit is kept.
-			if (!((UnityEngine.Object)skipped != (UnityEngine.Object)null) || !((Component)Hits[i].collider).transform.IsChildOf(skipped))
+			if (skipped == null || !Hits[i].collider.transform.IsChildOf(skipped))
 			{
 				if (found && Hits[i].distance >= hit.distance)
 				{
