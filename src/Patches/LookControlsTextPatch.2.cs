@@ -11,7 +11,7 @@ namespace ZenraVo.Patches
     /// <summary>
     /// A previous look's controls hint outlives the look: nothing removes it when the look
     /// moves away. Cleared whenever the look text is put up; a hint that is still wanted is
-    /// put up again inside the same step (#21). Skipped if a game update renamed the
+    /// put up again inside the same step. Skipped if a game update renamed the
     /// field; the other fixes keep working.
     /// </summary>
     [HarmonyPatch(typeof(LookUI), "ShowLookText")]

@@ -95,7 +95,7 @@ namespace ZenraVo.Patches
 
         /// <summary>
         /// The ray as it was, except the crates' item layer does not stop it, and a boat wall
-        /// between the eye and a hit item becomes the hit instead (#29).
+        /// between the eye and a hit item becomes the hit instead.
         /// </summary>
         private static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance, int layerMask)
         {
@@ -135,7 +135,7 @@ namespace ZenraVo.Patches
 
     /// <summary>
     /// Other fixes can leave an item pointed at that the ray itself did not end at. If a boat
-    /// wall stands between the eye and that item, the look is taken away again (#23).
+    /// wall stands between the eye and that item, the look is taken away again.
     /// </summary>
     [HarmonyPatch(typeof(GoPointer), "DoRaycast")]
     internal static class WallTargetCheckPatch
@@ -162,7 +162,7 @@ namespace ZenraVo.Patches
 
         /// <summary>
         /// Runs last, after other mods' look fixes, and only takes away a look that a boat
-        /// wall blocks (#37).
+        /// wall blocks.
         /// </summary>
         [HarmonyPriority(Priority.Last)]
         [HarmonyAfter("com.dizzy.sailwind.fixes", "com.dizzy.sailwind.firewoodbundle")]
