@@ -85,9 +85,9 @@ namespace ZenraVo.Patches
             // The wrapper has the same parameters as the Physics overload and is static, so it
             // takes the same arguments off the stack, and only the call operand needs to change.
             var replacement = AccessTools.Method(typeof(CarriedItemPushPatch), nameof(ComputePenetration));
-            var withResult = new List<CodeInstruction>(instructions);
+            var code = new List<CodeInstruction>(instructions);
             var replaced = false;
-            foreach (var instruction in withResult)
+            foreach (var instruction in code)
             {
                 // Every matching call in the method is redirected, not just the first.
                 if (instruction.Calls(VanillaPenetration))
@@ -110,7 +110,7 @@ namespace ZenraVo.Patches
                 );
             }
 
-            return withResult;
+            return code;
         }
 
         private static bool ComputePenetration(

@@ -84,7 +84,7 @@ namespace ZenraVo.Patches
             // The replacement has the same static parameter list as the game's overload, so only
             // the call operand changes and the arguments already on the stack are used as they
             // are.
-            MethodInfo widened = AccessTools.Method(
+            MethodInfo replacement = AccessTools.Method(
                 typeof(CarriedItemPushPatch),
                 nameof(ComputePenetration));
             List<CodeInstruction> code = new List<CodeInstruction>(instructions);
@@ -95,7 +95,7 @@ namespace ZenraVo.Patches
             {
                 if (instruction.Calls(VanillaPenetration))
                 {
-                    instruction.operand = widened;
+                    instruction.operand = replacement;
                     swapped = true;
                 }
             }

@@ -28,17 +28,17 @@ namespace ZenraVo.Patches
         /// </summary>
         static bool Prepare()
         {
-            var find = MooringLineFields.AreFound &&
+            var found = MooringLineFields.AreFound &&
                 AccessTools.Method(typeof(SaveableObject), "Load") != null &&
                 AccessTools.Method(typeof(SaveLoadManager), "LoadGame") != null &&
                 AccessTools.Method(typeof(PickupableBoatMooringRope), "MoorTo") != null &&
                 AccessTools.Method(typeof(PickupableBoatMooringRope), "ChangeRopeLength") != null &&
                 AccessTools.Method(typeof(PickupableBoatMooringRope), "Update") != null;
-            if (!find)
+            if (!found)
             {
                 Plugin.Log.LogWarning("Could not find the mooring line members - the game may have updated. Moored boats may still come loose, and mooring lines may still change their length.");
             }
-            return find;
+            return found;
         }
 
         [HarmonyPostfix]

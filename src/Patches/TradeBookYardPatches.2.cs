@@ -35,16 +35,16 @@ namespace ZenraVo.Patches
         {
             // With ?. a missing field compares null against the type, so a missing field and a
             // field of the wrong type both fail.
-            bool find = AccessTools.Method(typeof(IslandMarketWarehouseArea), "ValidateList") != null &&
+            bool found = AccessTools.Method(typeof(IslandMarketWarehouseArea), "ValidateList") != null &&
                         AccessTools.Field(typeof(IslandMarketWarehouseArea), "goodsInArea")?.FieldType == typeof(List<Good>) &&
                         AccessTools.Field(typeof(IslandMarketWarehouseArea), "market")?.FieldType == typeof(IslandMarket) &&
                         AccessTools.Method(typeof(EconomyUI), "OpenUI") != null &&
                         AccessTools.Method(typeof(IslandMarket), "GetWarehouseArea") != null;
-            if (!find)
+            if (!found)
             {
                 Plugin.Log.LogWarning("Could not find the warehouse yard members - the game may have updated. The trade book may still sell goods from the cart.");
             }
-            return find;
+            return found;
         }
 
         [HarmonyPrefix]

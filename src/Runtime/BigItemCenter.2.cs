@@ -69,14 +69,14 @@ namespace ZenraVo.Runtime
             bool found = false;
             // This matrix takes world points into the item's space. Combined with each child's
             // local-to-world matrix, it maps that child's mesh space into the item's space.
-            Matrix4x4 itemToWorld = item.transform.worldToLocalMatrix;
+            Matrix4x4 worldToItem = item.transform.worldToLocalMatrix;
             foreach (MeshFilter meshFilter in item.GetComponentsInChildren<MeshFilter>())
             {
                 if (!IsRendered(meshFilter))
                 {
                     continue;
                 }
-                Matrix4x4 meshToItem = itemToWorld * meshFilter.transform.localToWorldMatrix;
+                Matrix4x4 meshToItem = worldToItem * meshFilter.transform.localToWorldMatrix;
                 // All eight corners are mapped because a rotated child's box spreads out in the
                 // item's space in ways its centre and size alone do not show.
                 foreach (Vector3 corner in GetCorners(meshFilter.sharedMesh.bounds))

@@ -64,19 +64,19 @@ namespace ZenraVo.Runtime
             bool found = false;
             // worldToLocalMatrix includes the item's scale, so child points land in the same frame
             // as the own-mesh bounds.
-            Matrix4x4 rotationFrame = item.transform.worldToLocalMatrix;
+            Matrix4x4 worldToItem = item.transform.worldToLocalMatrix;
             foreach (MeshFilter meshFilter in item.GetComponentsInChildren<MeshFilter>())
             {
                 if (!IsRendered(meshFilter))
                 {
                     continue;
                 }
-                Matrix4x4 toRotationFrame = rotationFrame * meshFilter.transform.localToWorldMatrix;
+                Matrix4x4 meshToItem = worldToItem * meshFilter.transform.localToWorldMatrix;
                 // All eight corners are transformed, so a child that is rotated relative to the
                 // item still gets fully enclosed by the axis-aligned box.
                 foreach (Vector3 corner in GetCorners(meshFilter.sharedMesh.bounds))
                 {
-                    Vector3 pointInItem = toRotationFrame.MultiplyPoint3x4(corner);
+                    Vector3 pointInItem = meshToItem.MultiplyPoint3x4(corner);
                     if (found)
                     {
                         boundsInItem.Encapsulate(pointInItem);

@@ -61,10 +61,10 @@ namespace ZenraVo.Runtime
         // touched.
         private static void Place(LookUI lookUI, Vector3 position)
         {
-            Transform blank = lookUI.transform;
-            blank.position = position;
+            Transform text = lookUI.transform;
+            text.position = position;
             // LookAt turns the text's forward axis toward the main camera.
-            blank.LookAt(Camera.main.transform);
+            text.LookAt(Camera.main.transform);
         }
     }
 }
