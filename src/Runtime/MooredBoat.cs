@@ -18,15 +18,15 @@ internal sealed class MooredBoat : MonoBehaviour
 
 	public static void AttachTo(BoatMooringRopes boatLines)
 	{
-		if ((UnityEngine.Object)((Component)boatLines).GetComponent<MooredBoat>() == (UnityEngine.Object)null)
+		if (boatLines.GetComponent<MooredBoat>() == null)
 		{
-			((Component)boatLines).gameObject.AddComponent<MooredBoat>().boatLines = boatLines;
+			boatLines.gameObject.AddComponent<MooredBoat>().boatLines = boatLines;
 		}
 	}
 
 	private void OnEnable()
 	{
-		((MonoBehaviour)this).StartCoroutine(AttachSpringsNextFrame());
+		StartCoroutine(AttachSpringsNextFrame());
 	}
 
 	private IEnumerator AttachSpringsNextFrame()

@@ -43,8 +43,8 @@ internal static class MooringLineFields
 	{
 		SpringJoint springJoint = MooredSpring(line);
 		// The boat's rigidbody is looked up only when there is a spring.
-		Rigidbody boatRigidbody = ((UnityEngine.Object)springJoint != (UnityEngine.Object)null) ? line.GetBoatRigidbody() : null;
-		if ((UnityEngine.Object)boatRigidbody == (UnityEngine.Object)null || boatRigidbody.isKinematic)
+		Rigidbody boatRigidbody = (springJoint != null) ? line.GetBoatRigidbody() : null;
+		if (boatRigidbody == null || boatRigidbody.isKinematic)
 		{
 			return null;
 		}
