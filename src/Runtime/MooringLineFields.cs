@@ -75,9 +75,7 @@ internal static class MooringLineFields
 		FieldInfo fieldInfo = AccessTools.Field(typeof(PickupableBoatMooringRope), name);
 		if (fieldInfo != null)
 		{
-			Type fieldType = fieldInfo.FieldType;
-			Type typeFromHandle = typeof(T);
-			if (fieldType == typeFromHandle)
+			if (fieldInfo.FieldType == typeof(T))
 			{
 				return AccessTools.FieldRefAccess<PickupableBoatMooringRope, T>(fieldInfo);
 			}
