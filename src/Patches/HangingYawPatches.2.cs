@@ -15,7 +15,7 @@ namespace ZenraVo.Patches
 {
     /// <summary>
     /// Re-locks a hung item's heading after the game's own hang physics: on a rocking boat
-    /// the item swings on its ring and only the vertical position is held (#18), ending
+    /// the item swings on its ring and only the vertical position is held, ending
     /// backwards most hangs. The heading the item had when hung is rebuilt as an offset from
     /// the boat's heading and held from then on.
     /// </summary>

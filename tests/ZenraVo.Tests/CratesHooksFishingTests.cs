@@ -40,7 +40,7 @@ namespace ZenraVo.Tests
             GameState.currentlyLoading = false;
         }
 
-        // Job: a stored item comes back with its crate; an item of a missing crate is taken out and reported.
+        // A stored item comes back with its crate; an item of a missing crate is taken out and reported.
         [Theory, InlineData(true), InlineData(false)]
         public void CratesKeepTheirItemsOnLoad(bool on)
         {
@@ -63,7 +63,7 @@ namespace ZenraVo.Tests
                 Assert.Contains("Put 1 stored item(s) back with their crate and took 1 out of crates missing from the save.", plugin.Log);
         }
 
-        // Job: a boat caches a crate's items under the crate's parent; an item in a special state keeps its own.
+        // A boat caches a crate's items under the crate's parent; an item in a special state keeps its own.
         [Theory, InlineData(true), InlineData(false)]
         public void CratesKeepTheirItemsWhenCached(bool on)
         {
@@ -77,7 +77,7 @@ namespace ZenraVo.Tests
             Assert.Equal(-2, crate[2].GetParentObject());
         }
 
-        // Job: a save writes a crate's items under the crate's parent.
+        // A save writes a crate's items under the crate's parent.
         [Theory, InlineData(true), InlineData(false)]
         public void CratesKeepTheirItemsOnSave(bool on)
         {
@@ -106,7 +106,7 @@ namespace ZenraVo.Tests
             Assert.Equal(new[] { 4, 4, -2 }, crate.Select(item => item.GetParentObject()));
         }
 
-        // Job: carried out of a house or off a boat, a crate takes the items still under the old owner along.
+        // Carried out of a house or off a boat, a crate takes the items still under the old owner along.
         [Theory, InlineData(true, true), InlineData(true, false), InlineData(false, true), InlineData(false, false)]
         public void CrateItemsFollowTheCrate(bool house, bool on)
         {
@@ -128,7 +128,7 @@ namespace ZenraVo.Tests
             Assert.Equal(new[] { now, on ? now : owner, 8 }, stored.Select(item => item.GetParentObject()));
         }
 
-        // Job: a stove takes neither food from an open crate nor its firewood; food outside a crate it takes.
+        // A stove takes neither food from an open crate nor its firewood; food outside a crate it takes.
         [Theory, InlineData(true), InlineData(false)]
         public void StovesLeaveCrateItemsAlone(bool on)
         {
@@ -154,7 +154,7 @@ namespace ZenraVo.Tests
             Assert.Equal(on, wood != null);
         }
 
-        // Job: a pot saved at a free hook hangs on it again after loading; a pot in the inventory does not.
+        // A pot saved at a free hook hangs on it again after loading; a pot in the inventory does not.
         [Theory, InlineData(true), InlineData(false)]
         public void HungItemsHangAgainAfterLoading(bool on)
         {
@@ -197,7 +197,7 @@ namespace ZenraVo.Tests
             });
         }
 
-        // Job: a trigger touching a hung pot does not knock it off.
+        // A trigger touching a hung pot does not knock it off.
         [Theory, InlineData(true), InlineData(false)]
         public void HungItemsStayOnWhenTouched(bool on)
         {
@@ -208,7 +208,7 @@ namespace ZenraVo.Tests
             Assert.Equal(on, pot.IsHanging());
         }
 
-        // Job: a stove does not take a pot hanging above it.
+        // A stove does not take a pot hanging above it.
         [Theory, InlineData(true), InlineData(false)]
         public void StovesLeaveHungPotsAlone(bool on)
         {
@@ -220,7 +220,7 @@ namespace ZenraVo.Tests
             Assert.Equal(on ? null : pot.GetComponent<ShipItem>(), cook.currentFood);
         }
 
-        // Job: a hung item keeps its heading on a turning boat (boat 350 -> 30, the joint twists it by 7).
+        // A hung item keeps its heading on a turning boat (boat 350 -> 30, the joint twists it by 7).
         [Theory, InlineData(true), InlineData(false)]
         public void HungItemsKeepTheirHeadingOnATurningBoat(bool on)
         {
@@ -234,7 +234,7 @@ namespace ZenraVo.Tests
             Assert.Equal(17f, Heading(true, onBoat, locked), 3);
         }
 
-        // Job: an unheld rod with a fish on rolls its bend toward the bobber, its butt kept; then it eases back.
+        // An unheld rod with a fish on rolls its bend toward the bobber, its butt kept; then it eases back.
         [Theory, InlineData(true), InlineData(false)]
         public void UnheldRodsRollTowardTheBobber(bool on)
         {
