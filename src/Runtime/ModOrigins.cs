@@ -292,7 +292,7 @@ internal static class ModOrigins
 			UnityEngine.Transform parent = saved.transform.parent;
 			owner = ((parent != null) ? parent.GetComponentInParent<SaveableObject>() : null);
 		}
-		if (!(owner != null) || !IsBoat(owner))
+		if (owner == null || !IsBoat(owner))
 		{
 			return 0;
 		}
@@ -312,7 +312,7 @@ internal static class ModOrigins
 			return boatBody.GetComponentInParent<SaveableObject>();
 		}
 		Anchor anchor = saved.GetComponent<Anchor>();
-		if (!(anchor != null) || !(AnchorBoat != null))
+		if (anchor == null || AnchorBoat == null)
 		{
 			return null;
 		}
